@@ -83,7 +83,8 @@ namespace MARIO_GUI
         private enum AccessType
         {
             READ,
-            WRITE
+            WRITE,
+            RWF_READ = READ
         }
 
         private struct MG_S_CMD_t
@@ -234,6 +235,12 @@ namespace MARIO_GUI
             /// equals a valid index.
             /// </summary>
             CMD_DUMMY_INDEX = CMD_INDEX_NUM,
+            INV_VERS_HW_INDEX = SYS_HW_VERS_INDEX,
+            DSP_VERSION_INDEX = SYS_VERS_INDEX,
+            PIC_VERSION_INDEX = POW_VERS_INDEX,
+            SP_VERSION_INDEX = SAF_VERS_INDEX,
+            RTC_READ_INDEX = DATE_INDEX,
+            RTC_TIME_READ_INDEX = TIME_INDEX,
         }
 
         private enum eInitBle_t
@@ -248,7 +255,8 @@ namespace MARIO_GUI
             DISCOVER_OVER,
             NOTIFY,
             SEND_DATA,
-            DECODE_DATA
+            DECODE_DATA,
+            MG_INIT_BLE_IDLE
         }
 
         private enum eFirmwareUpdateStep_t
@@ -261,7 +269,8 @@ namespace MARIO_GUI
             WRITE_ERASE_FLASH,
             WAIT_EREASE_FLASH,
             WRITE_FIRMWARE_DATA,
-            UPDATA_OVER
+            UPDATA_OVER,
+            FW_UPDATE_STEP_IDLE
         }
         private enum e_bool_t
         {

@@ -365,6 +365,11 @@ namespace MARIO_GUI
         /// Attempts allowed per configuration step before STRING_CONF_TIME_OUT is shown.
         /// </summary>
         const int DEFAULT_CONF_TRY_TIMES = 10;
+        /// <summary>
+        /// Every command list ends with this terminator, one past the last command index.
+        /// </summary>
+        private const byte LENGTH_OF_COMMAND_LIST = (byte)e_COMMAND_INDEX_t.CMD_INDEX_NUM;
+        private const byte MARIO_MESSAGE_TYPE_HEADER = (byte)e_COMMAND_INDEX_t.CMD_INDEX_NUM;
 
         /// <summary>
         /// Chooses whether debug tool reports are shown in hexadecimal or decimal.
