@@ -142,6 +142,110 @@ namespace MARIO_GUI
             this.Controls.Add(this.barProgress);
             this.Controls.Add(this.Percent);
             this.FormClosing += new FormClosingEventHandler(this.FirmwareUpdate_FormClosing);
+            this.btnAdd.Click += new EventHandler(this.btnAdd_Click);
+            this.btnDelete.Click += new EventHandler(this.btnDelete_Click);
+            this.btnClear.Click += new EventHandler(this.btnClear_Click);
+            this.btnProgram.Click += new EventHandler(this.btnProgram_Click);
+            this.btnCycleProgram.Click += new EventHandler(this.btnCycleProgram_Click);
+            this.btnTest.Click += new EventHandler(this.btnTest_Click);
+            this.btnStop.Click += new EventHandler(this.btnStop_Click);
+        }
+
+        private void btnAdd_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog dlgOpen = new OpenFileDialog();
+            dlgOpen.Filter = "Firmware (*.hex;*.bin)|*.hex;*.bin";
+            dlgOpen.Multiselect = true;
+            if (dlgOpen.ShowDialog(this) == DialogResult.OK)
+            {
+                foreach (string path in dlgOpen.FileNames)
+                {
+                    mg_vAddFileRow(path);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds one row for an image file. A .bin file is "BIN"; a HEX file's type is the first
+        /// part of its file name (split at '_', '-', '.', ' ') that names a target, e.g.
+        /// "MARIO_SYS_V1.2.hex" is SYS. A HEX file naming no target is not added.
+        /// </summary>
+        public void mg_vAddFileRow(string path)
+        {
+            string[] asTypes = { "SYS", "DC", "ENS", "AFCI", "IMAGE", "AC", "ATS" };
+            string type = "BIN";
+
+            if (!path.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
+            {
+                type = Array.Find(Path.GetFileNameWithoutExtension(path).ToUpper().Split('_', '-', '.', ' '), s => Array.IndexOf(asTypes, s) >= 0);
+                if (type == null)
+                {
+                    MessageBox.Show(this, "The file name names no target (SYS, DC, ENS, AFCI, IMAGE, AC, ATS): " + Path.GetFileName(path), "Warning");
+                    return;
+                }
+            }
+            dgvFileLoad.Rows.Add(dgvFileLoad.RowCount + 1, type, Path.GetFileName(path), "", "", path);
+        }
+
+        private void btnDelete_Click(object sender, EventArgs e)
+        {
+            foreach (DataGridViewRow row in dgvFileLoad.SelectedRows)
+            {
+                dgvFileLoad.Rows.Remove(row);
+            }
+            foreach (DataGridViewRow row in dgvFileLoad.Rows)
+            {
+                row.Cells[0].Value = row.Index + 1;
+            }
+        }
+
+        private void btnClear_Click(object sender, EventArgs e)
+        {
+            dgvFileLoad.Rows.Clear();
+        }
+
+        private void btnProgram_Click(object sender, EventArgs e)
+        {
+            btnProgram.Text = "Progress";
+            mg_vLockFileList();
+        }
+
+        private void btnCycleProgram_Click(object sender, EventArgs e)
+        {
+            btnCycleProgram.Text = "CycleProgress";
+            mg_vLockFileList();
+        }
+
+        /// <summary>
+        /// FormMain's next tick starts programming. The window counts as open from now on, so the
+        /// energy read that a cycle starts with is taken as such.
+        /// </summary>
+        private void mg_vLockFileList()
+        {
+            bClosed = false;
+            btnStop.Enabled = true;
+            btnAdd.Enabled = false;
+            btnDelete.Enabled = false;
+            btnClear.Enabled = false;
+        }
+
+        /// <summary>
+        /// Programs with Test disabled, which makes FormMain program again after each success.
+        /// </summary>
+        private void btnTest_Click(object sender, EventArgs e)
+        {
+            btnTest.Enabled = false;
+            btnProgram_Click(sender, e);
+        }
+
+        /// <summary>
+        /// With neither "Progress" caption showing, FormMain's next tick resets the update.
+        /// </summary>
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            btnProgram.Text = "Program";
+            btnCycleProgram.Text = "CycleProgram";
+            btnTest.Enabled = true;
         }
 
         /// <summary>

@@ -150,7 +150,7 @@ namespace MARIO_GUI
         private bool Main_CmdConfiguredJudge(e_COMMAND_INDEX_t eIndex)
         {
             if (eIndex >= e_COMMAND_INDEX_t.CMD_INDEX_NUM || main_i32ConfTryCounter == 0
-                || main_eAccessType != AccessType.READ || comm_bCmdSentFlag || !main_bSendSuccessFlag)
+                || main_eAccessType != AccessType.READ || comm_bCmdSentFlag)
             {
                 return false;
             }

@@ -90,7 +90,7 @@ namespace MARIO_GUI
                 if (mg_u16PacketTimeOutCnt > TIMER_PERIOD_MEDIUM && mg_bBinProgram == false)	//檢查是否接收封包逾時
                 {
                     if (mg_u32FirmwareDataIndex > 0
-                        && mg_u32FirmwareDataIndex < FirmwareUpdate.barProgress.Maximum)
+                        && mg_u32FirmwareDataIndex <= FirmwareUpdate.barProgress.Maximum)
                     {
                         mg_u32FirmwareDataIndex = mg_u32FirmwareDataLastIndex;
                     }
@@ -109,7 +109,7 @@ namespace MARIO_GUI
                 else if(mg_u16PacketTimeOutCnt > 20*TIMER_PERIOD_MEDIUM && mg_bBinProgram == true)
                 {
                     if (mg_u32PacketNumber > 0
-                    && mg_u32PacketNumber < FirmwareUpdate.barProgress.Maximum)
+                    && mg_u32PacketNumber <= FirmwareUpdate.barProgress.Maximum)
                     {
                         mg_u32PacketNumber--;
                         mg_u16PacketTimeOutCnt = 0;
@@ -129,6 +129,7 @@ namespace MARIO_GUI
         else
         {
             mg_u16PacketTimeOutCnt = 0;
+            mg_u16ProgramTimeOutCnt = 0;
             mg_u16McuIndex = 0;
             mg_u32FirmwareDataIndex = 0;
             mg_u32FirmwareDataLastIndex = 0;
@@ -191,7 +192,7 @@ namespace MARIO_GUI
                 comm_bNAKFlag = false;
             }
             #region 解析MCU回應的封包
-            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART1)
+            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART1 && rcvBuffer[5] == 0x06)
             {
                 mg_au8Signature[0] = rcvBuffer[6];
                 mg_au8Signature[1] = rcvBuffer[7];
@@ -199,7 +200,7 @@ namespace MARIO_GUI
                 mg_au8Signature[3] = rcvBuffer[9];
                 eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART2;
             }
-            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART2)
+            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART2 && rcvBuffer[5] == 0x07)
             {
                 mg_au8Signature[4] = rcvBuffer[6];
                 mg_au8Signature[5] = rcvBuffer[7];
@@ -207,7 +208,7 @@ namespace MARIO_GUI
                 mg_au8Signature[7] = rcvBuffer[9];
                 eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART3;
             }
-            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART3)
+            else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.READ_SIGNATURE_PART3 && rcvBuffer[5] == 0x08)
             {
                 mg_au8Signature[8] = rcvBuffer[6];
                 mg_au8Signature[9] = rcvBuffer[7];

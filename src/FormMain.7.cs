@@ -129,7 +129,6 @@ namespace MARIO_GUI
                         this.mg_u32FirmwareDataIndex = 0U;
                         this.mg_u32FirmwareDataLastIndex = 0U;
                         this.mg_bProgramIsGoing = true;
-                        this.mg_u16ProgramTimeOutCnt = (ushort)0;
                         // For non-BIN types the progress bar counts bytes, so its maximum is the
                         // image length.
                         this.FirmwareUpdate.barProgress.Maximum = this.mg_au8ProgramData.Length;
@@ -242,6 +241,7 @@ namespace MARIO_GUI
             // The communication timeout counter is cleared so that selecting the page does not
             // trip a pending timeout.
             this.comm_u32TimeoutCnt = 0U;
+            this.mg_vDebugAccessProcess();
             if (this.debug_bAccessLevelDispEna)
             {
                 this.LogMain("Current Access Level = " + (object)this.cmd_u8AccessLevel);

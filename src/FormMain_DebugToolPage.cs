@@ -379,7 +379,7 @@ namespace MARIO_GUI
                     return;
                 }
             }
-            else if (cmbType.Text == "Byte")
+            else if (cmbType.Text == "IByte")
             {
                 dataToSend[3] = 0x03;/*1byte data + 2bytes MCD/Sub*/
                 if ((data > 0x7f) || (data < -0x80))

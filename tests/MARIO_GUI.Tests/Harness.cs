@@ -64,11 +64,12 @@ namespace MARIO_GUI.Tests
 
         public void Dispose()
         {
-            if (!process.HasExited)
+            // SIGTERM lets the stand-in remove its link.
+            Process.Start("kill", process.Id.ToString()).WaitForExit();
+            if (!process.WaitForExit(5000))
             {
                 process.Kill();
             }
-            process.WaitForExit();
             File.Delete(StatePath);
         }
     }
@@ -121,6 +122,11 @@ namespace MARIO_GUI.Tests
         public void Click(string name)
         {
             host.BeginInvoke(new Action(() => ((Button)Find(name)).PerformClick()));
+        }
+
+        public void Select(string page)
+        {
+            Do(() => ((TabControl)Find("tabControl1")).SelectedTab = (TabPage)Find(page));
         }
 
         public Control Find(string name)

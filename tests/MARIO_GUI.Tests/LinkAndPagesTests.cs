@@ -6,11 +6,6 @@ namespace MARIO_GUI.Tests
 {
     public class LinkAndPagesTests
     {
-        static void Select(App app, string page)
-        {
-            app.Do(() => ((TabControl)app.Find("tabControl1")).SelectedTab = (TabPage)app.Find(page));
-        }
-
         [Fact]
         public void MonitoringPageShowsTheDeviceValuesScaledAndNakAsNak()
         {
@@ -43,7 +38,7 @@ namespace MARIO_GUI.Tests
             using (var app = new App())
             {
                 app.Open(device);
-                Select(app, "tabPageMonThre");
+                app.Select("tabPageMonThre");
                 foreach (string box in boxes)
                 {
                     app.SetText(box, "9999");
@@ -52,12 +47,12 @@ namespace MARIO_GUI.Tests
                 app.Click("btnMonThreSetEna");
                 Assert.True(app.WaitFor(() => app.Find("labelInfoAux").Text.Contains("Set error counter = 0")));
 
-                Select(app, "tabPageMon");
+                app.Select("tabPageMon");
                 Assert.True(app.WaitFor(() => app.Find("ledPv1Volt").BackColor == Color.Red));
                 Assert.True(app.WaitFor(() => app.Find("txtBoxPv2Volt").Text == "3000"));
                 Assert.Equal(Color.White, app.Run(() => app.Find("ledPv2Volt").BackColor));
 
-                Select(app, "tabPageMonThre");
+                app.Select("tabPageMonThre");
                 app.SetText("txtBoxThrePv2Volt", "1a");
                 app.Click("btnMonThreSetEna");
                 Assert.Contains("Input string is not valid", app.TakeMessageBox());
@@ -73,7 +68,7 @@ namespace MARIO_GUI.Tests
             using (var app = new App())
             {
                 app.Open(device);
-                Select(app, "tabPageInvInfo");
+                app.Select("tabPageInvInfo");
                 Assert.True(app.WaitFor(() => app.Find("txtBoxInvInfoPageSafVers").Text == "3.4.5"));
                 Assert.Equal("3.0", app.Text("txbInvInfoPageSysHwVers"));
                 Assert.Equal("1.2.3", app.Text("txtBoxInvInfoPageSysVers"));
@@ -90,7 +85,7 @@ namespace MARIO_GUI.Tests
             using (var app = new App())
             {
                 app.Open(device);
-                Select(app, "tabPageDiagnosis");
+                app.Select("tabPageDiagnosis");
                 app.Do(() => ((CheckBox)app.Find("checkBoxDiagnosisPagePowErr")).Checked = true);
                 Assert.True(app.WaitFor(() => app.Find("ledDiagnosisPagePowErr").BackColor == Color.Red));
                 string list = app.Text("txtBoxDiagnosisPageErrList1");
