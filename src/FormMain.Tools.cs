@@ -13,8 +13,10 @@ namespace MARIO_GUI
         {
             if (btnStart.Text == STRING_START)
             {
-                // Drops a poll reply still pending, which would otherwise show as a slot's result.
+                // A run counts its writes from none. A poll reply still due is dropped, not shown
+                // as a slot's result: the first slot waits for it (mg_DebugToolPageDebugToolProcess).
                 mg_MultiCmdStop();
+                mg_i32MultiCmdWriteCnt = 0;
                 btnStart.Text = STRING_STOP;
                 MultiCmdInterval_SelectedIndexChanged(sender, e);
             }
@@ -70,6 +72,11 @@ namespace MARIO_GUI
         private void mg_vModbusToolPageWriteProcess()
         {
             string[] asValue = txbModbusToolPageData.Text.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (asValue.Length == 0)
+            {
+                MessageBox.Show(this, "Input value is null, please input valid value!!!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             byte[] sendData = new byte[255];
             ushort modbusStartAddress = (ushort)(mg_u16SunSpecOffset + Convert.ToUInt16(txbModbusToolPageStartAddr.Text));
             ushort i = 0;
@@ -86,7 +93,11 @@ namespace MARIO_GUI
             }
             foreach (string sValue in asValue)
             {
-                int value = Convert.ToInt32(sValue);
+                int value = StringToInt(sValue, 0);
+                if (value == INT32_MAX)
+                {
+                    return;
+                }
                 sendData[i++] = (byte)(value >> 8);
                 sendData[i++] = (byte)(value);
             }

@@ -182,8 +182,8 @@ namespace MARIO_GUI
             if (main_bSendSuccessFlag == false)
             {
                  // comm_bTxEna is cleared after each send and set again only after a reply is
-                 // handled, so only one request is ever outstanding.
-                 if (comm_bTxEna == true)
+                 // handled, so only one request is ever outstanding, not even one from before START.
+                 if (comm_bTxEna == true && comm_bCmdSentFlag == false)
                  {
                      switch(mg_u16MultiCmdIndex)
                      {
@@ -258,6 +258,12 @@ namespace MARIO_GUI
 
                  }
             
+            }
+            else if (comm_bTxEna == true)
+            {
+                // No slot has sent since START: the reply to the request out before it is dropped.
+                main_bSendSuccessFlag = false;
+                comm_bNAKFlag = false;
             }
             else
             {

@@ -61,6 +61,12 @@ namespace MARIO_GUI.Tests
                 app.Click("btnStart");
                 Assert.Contains("range(-128,127)", app.TakeMessageBox());
                 Assert.Equal(251, device.Value("COUNTRY_CODE_CMD_INDEX"));
+
+                // The refused write is not counted in the next run, which writes once and stops.
+                app.SetText("txbFirstData", "7");
+                app.Click("btnStart");
+                Assert.True(app.WaitFor(() => device.Value("COUNTRY_CODE_CMD_INDEX").Equals(7)));
+                Assert.True(app.WaitFor(() => app.Find("btnStart").Text == "START"), app.Text("txbFirstResult"));
             }
         }
 
@@ -113,6 +119,12 @@ namespace MARIO_GUI.Tests
                 app.SetText("txbModbusToolPageData", "-3");
                 app.Click("btnModbusToolPageStart");
                 Assert.True(Logged(app, "Write 4: 65533"), app.Text("txbModbusToolPageInfo"));
+                app.SetText("txbModbusToolPageData", "abc");
+                app.Click("btnModbusToolPageStart");
+                Assert.Contains("Input string is not valid", app.TakeMessageBox());
+                app.SetText("txbModbusToolPageData", " ");
+                app.Click("btnModbusToolPageStart");
+                Assert.Contains("Input value is null", app.TakeMessageBox());
                 app.SetText("txbModbusToolPageStartAddr", "5");
                 app.SetText("txbModbusToolPageData", "7, 8 9");
                 app.Click("btnModbusToolPageStart");
