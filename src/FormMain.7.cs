@@ -640,6 +640,7 @@ namespace MARIO_GUI
         {
             if (this.chbScanBarcode.Checked)
             {
+                this.mg_bBarcodeMatchFail = false;
                 this.cmbBLEDevice.Enabled = false;
                 this.btnConnect.Enabled = false;
                 this.txtBoxScanBarcode.Enabled = true;
@@ -685,7 +686,7 @@ namespace MARIO_GUI
                 }
             }
             // With no match, the combo text still lacks two colons. The failure flag then blocks
-            // further scans until it is cleared elsewhere.
+            // further scans until the Scan barcode box is ticked again or the link is opened again.
             if (System.Text.RegularExpressions.Regex.Matches(this.cmbBLEDevice.Text, ":").Count != 2)
             {
                 this.cmbBLEDevice.Text = "Device match failed! Please select device manually or scan barcode again.";

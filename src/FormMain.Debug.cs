@@ -42,6 +42,8 @@ namespace MARIO_GUI
                 return;
             }
             Cmd_vInit();
+            // A request whose reply a tab change discarded would otherwise hold back the steps.
+            comm_bCmdSentFlag = false;
             cmd_i32GetAccessLevel = u8Level;
             debug_bPasswordCheck = false;
             debug_i32AccessStep = 0;

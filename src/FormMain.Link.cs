@@ -87,6 +87,7 @@ namespace MARIO_GUI
                     InitBleTimer.Tick += new EventHandler(InitBleTimer_Tick);
                 }
                 cmbBLEDevice.Items.Clear();
+                mg_bBarcodeMatchFail = false;
                 mg_eInitBle = eInitBle_t.MG_INIT_BLE_IDLE;
                 InitBleTimer.Start();
             }

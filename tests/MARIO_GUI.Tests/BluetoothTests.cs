@@ -72,7 +72,7 @@ namespace MARIO_GUI.Tests
         }
 
         [Fact]
-        public void BarcodeOfNoListedDeviceShowsTheFailureText()
+        public void BarcodeOfNoListedDeviceShowsTheFailureTextAndANewScanStillPicks()
         {
             using (var device = new StandIn("--ble --device R3-North,A1B2C3D4E5F6,0123456789ABC"))
             using (var app = OpenBle(device, 1))
@@ -82,6 +82,17 @@ namespace MARIO_GUI.Tests
                 Assert.Equal((ushort)21, Member(app.Get("mg_sCmdFromComm"), "u16InvType"));
                 Assert.False(app.Run(() => ((CheckBox)app.Find("chbScanBarcode")).Checked));
                 Assert.Equal((byte)110, Member(((System.Array)app.Get("mg_asCommand")).GetValue(0), "u8Cmd"));
+
+                // Opening the link again offers the scan again; ticking the box again scans anew.
+                app.Click("btnOpen");
+                Assert.True(app.WaitFor(() => app.Find("btnOpen").Text == "OPEN"));
+                app.Open(device);
+                Assert.True(app.WaitFor(() => app.Find("cmbBLEDevice").Text == Listed && app.Find("chbScanBarcode").Enabled));
+                Scan(app, Barcode("0123456789ABC", "M5FIX1XYZ"));
+                Assert.True(app.WaitFor(() => app.Find("cmbBLEDevice").Text.StartsWith("Device match failed!")));
+                Scan(app, Barcode("0123456789abc", "r3-fix-1x"));
+                Assert.True(app.WaitFor(() => app.Field("mg_eInitBle").ToString() == "SEND_DATA"));
+                Assert.Equal("R3-North\t: 9ABC :A1B2C3D4E5F6", app.Text("cmbBLEDevice"));
             }
         }
     }

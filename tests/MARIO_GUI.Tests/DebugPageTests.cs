@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -11,20 +12,31 @@ namespace MARIO_GUI.Tests
             app.Click(button);
         }
 
-        static App OpenOnDebugPage(StandIn device)
+        static App OpenOnDebugPage(StandIn device, bool leaveAPollUnanswered = false)
         {
             var app = new App();
             app.Open(device);
+            if (leaveAPollUnanswered)
+            {
+                device.ToggleSilent();
+                Thread.Sleep(500);
+                Assert.True(app.Run(() => (bool)app.Field("comm_bCmdSentFlag")));
+            }
             app.Do(() => ((TabControl)app.Find("tabControl1")).SelectedTab = (TabPage)app.Find("tabPageDebug"));
             Assert.True(app.WaitFor(() => app.Find("labelInfoMain").Text == "Debug Page is selected."));
+            if (leaveAPollUnanswered)
+            {
+                device.ToggleSilent();
+            }
             return app;
         }
 
         [Fact]
         public void InstallationAccessIsGrantedShownAndUnlocksTheSwitches()
         {
+            // The poll out when the page changed never gets its reply; Set does not wait for it.
             using (var device = new StandIn())
-            using (var app = OpenOnDebugPage(device))
+            using (var app = OpenOnDebugPage(device, true))
             {
                 Choose(app, "Installation access", "btnDebugSet");
                 Assert.True(app.WaitFor(() => app.Find("labelInfoAux").Text == "Access granted, access level = 1"), app.Text("labelInfoAux"));
