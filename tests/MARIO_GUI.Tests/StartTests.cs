@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -26,6 +28,34 @@ namespace MARIO_GUI.Tests
                 app.Click("btnUpdate");
                 Assert.True(app.WaitFor(() => update.Visible));
                 Assert.True((bool)app.Run(() => update.GetType().GetField("bClosed").GetValue(update)));
+            }
+        }
+
+        [Fact]
+        public void ProgramStartedAsTheReadmeDoesRunsBesideAShareHoldingAnOlderBuild()
+        {
+            // Under MONO_IOMAP=all the update share's path is this local folder.
+            string share = "/fileserver.example/share/upmonitor/MARIO_GUI";
+            try
+            {
+                Directory.CreateDirectory(share);
+                File.WriteAllText(Path.Combine(share, "MARIO_GUI_1.1.13.exe"), "");
+                var info = new ProcessStartInfo("mono", "\"" + typeof(FormMain).Assembly.Location + "\"");
+                info.UseShellExecute = false;
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (Process program = Process.Start(info))
+                {
+                    bool ended = program.WaitForExit(8000);
+                    if (!ended)
+                    {
+                        program.Kill();
+                    }
+                    Assert.False(ended, "the program ended at start");
+                }
+            }
+            finally
+            {
+                Directory.Delete("/fileserver.example", true);
             }
         }
 
