@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -112,6 +113,12 @@ namespace MARIO_GUI
                     desFilename = Path.Combine(Environment.CurrentDirectory, newPath[newPath.Length - 1]);
                     string[] v1_sep = mg_sVersion.Split('.');
                     string[] v2_sep = version.Split('.');
+                    // A file name that does not end in "_major.minor.build.exe" holds no version
+                    // to compare, so no update is made.
+                    if (v1_sep.Length < 3 || v2_sep.Length < 3 || !v1_sep.Take(3).Concat(v2_sep.Take(3)).All(sPart => Int16.TryParse(sPart, out _)))
+                    {
+                        return;
+                    }
 
                     if (Convert.ToInt16(v1_sep[0],10) < Convert.ToInt16(v2_sep[0],10) ||
                         (Convert.ToInt16(v1_sep[0],10) == Convert.ToInt16(v2_sep[0],10) && Convert.ToInt16(v1_sep[1],10) < Convert.ToInt16(v2_sep[1],10)) ||
@@ -343,7 +350,7 @@ namespace MARIO_GUI
             mg_sMeasValue.u16Pv2Curr = 0;
             mg_sMeasValue.u16Pv2Volt = 0;
             mg_sMeasValue.u16Pv3Curr = 0;
-            mg_sMeasValue.u16Pv3Curr = 0;
+            mg_sMeasValue.u16Pv3Volt = 0;
 
             tmrPeriod.Interval = TIMER_PERIOD_MEDIUM;
 
@@ -362,9 +369,12 @@ namespace MARIO_GUI
 
         private void mg_deleteCurFile()
         {
-            string desFilename = @"D:\SPA_GUI.bat";
-            string cmdExe1 = "del \"" + Application.ExecutablePath + "\"\r\n";
-            string cmdExe2 = "del /f /s /q SPA_GUI.bat\r\nexit";
+            // The batch goes to the temp folder, which every machine has. It gives this program,
+            // which exits right after starting it, three seconds to end, deletes its file, then
+            // deletes itself and no other file.
+            string desFilename = Path.Combine(Path.GetTempPath(), "SPA_GUI.bat");
+            string cmdExe1 = "timeout /t 3 /nobreak >nul\r\ndel \"" + Application.ExecutablePath + "\"\r\n";
+            string cmdExe2 = "del /f /q \"%~f0\"\r\nexit";
             File.WriteAllText(desFilename, cmdExe1 + cmdExe2);
 
 

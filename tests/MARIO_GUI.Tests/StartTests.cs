@@ -31,31 +31,62 @@ namespace MARIO_GUI.Tests
             }
         }
 
+        /// <summary>Starts the program file with mono as the README does, in a folder that is also its temp folder.</summary>
+        static Process StartProgram(string exe, string folder)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\"");
+            info.UseShellExecute = false;
+            info.WorkingDirectory = folder;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["TMPDIR"] = folder;
+            return Process.Start(info);
+        }
+
         [Fact]
-        public void ProgramStartedAsTheReadmeDoesRunsBesideAShareHoldingAnOlderBuild()
+        public void ProgramRunsBesideAnOlderBuildUnderAnyFileNameAndHandsOverToANewerOne()
         {
             // Under MONO_IOMAP=all the update share's path is this local folder.
             string share = "/fileserver.example/share/upmonitor/MARIO_GUI";
+            string folder = Path.Combine(Path.GetTempPath(), "mario_start_" + Process.GetCurrentProcess().Id);
+            string exe = typeof(FormMain).Assembly.Location;
             try
             {
                 Directory.CreateDirectory(share);
+                Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(share, "MARIO_GUI_1.1.13.exe"), "");
-                var info = new ProcessStartInfo("mono", "\"" + typeof(FormMain).Assembly.Location + "\"");
-                info.UseShellExecute = false;
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                using (Process program = Process.Start(info))
+                // A copy whose name holds no version still starts.
+                File.Copy(exe, Path.Combine(folder, "MARIO.exe"));
+                using (Process program = StartProgram(exe, folder))
+                using (Process renamed = StartProgram(Path.Combine(folder, "MARIO.exe"), folder))
                 {
                     bool ended = program.WaitForExit(8000);
-                    if (!ended)
+                    bool renamedEnded = renamed.HasExited;
+                    foreach (Process running in new[] { program, renamed }.Where(p => !p.HasExited))
                     {
-                        program.Kill();
+                        running.Kill();
                     }
                     Assert.False(ended, "the program ended at start");
+                    Assert.False(renamedEnded, "the program named MARIO.exe ended at start");
                 }
+
+                // A newer build is started, and the batch that removes this one once it has ended
+                // is left in the temp folder (starting it needs Windows' cmd.exe).
+                string newer = Path.Combine(share, "MARIO_GUI_1.1.15.exe");
+                File.Delete(Path.Combine(share, "MARIO_GUI_1.1.13.exe"));
+                File.WriteAllText(newer, "#!/bin/sh\ntouch started\n");
+                Process.Start("chmod", "+x " + newer).WaitForExit();
+                using (Process program = StartProgram(exe, folder))
+                {
+                    Assert.True(program.WaitForExit(20000));
+                }
+                Assert.True(File.Exists(Path.Combine(folder, "started")), "the newer build was not started");
+                Assert.Equal("timeout /t 3 /nobreak >nul\r\ndel \"" + exe + "\"\r\ndel /f /q \"%~f0\"\r\nexit",
+                             File.ReadAllText(Path.Combine(folder, "SPA_GUI.bat")));
             }
             finally
             {
                 Directory.Delete("/fileserver.example", true);
+                Directory.Delete(folder, true);
             }
         }
 
