@@ -108,9 +108,8 @@ namespace MARIO_GUI
                         }
                     case ".":
                         {
-                            // A '.' is not accepted first or last, but several dots are not
-                            // rejected here.
-                            if ((i == 0) | (i == (sData.Length - 1)))
+                            // A '.' is not accepted first or last, nor after another '.'.
+                            if ((i == 0) | (i == (sData.Length - 1)) | (sData.IndexOf(".") != i))
                                 bSDataValid = false;
                             break;
                         }
@@ -125,7 +124,8 @@ namespace MARIO_GUI
                 bScaleValid = false;
             }
 
-            if (bSDataValid == false || bScaleValid == false)
+            // A lone '-' or more digits than an int holds is no number either.
+            if (bSDataValid == false || bScaleValid == false || !int.TryParse(sData.Replace(".", "").TrimStart('-'), out iData))
             {
                 MessageBox.Show(this, "Input string is not valid, please check the input!!!\n[1] Only number 0 to 9 are valid numbers.\n[2] Minus flag '-' is at the front, and decimal point '.' is in the middle.\n[3] ScaleFactor from -7 to 7 is valid",
                                        "Warning",
@@ -163,8 +163,9 @@ namespace MARIO_GUI
             if (scaleFactor != 0)
             {
                 // The integer is scaled before the decimal digits are divided away, so precision
-                // is kept. The sum can overflow int for long inputs.
-                iData = iData * (int)Math.Pow(10, -scaleFactor);
+                // is kept. The sum can overflow int for long inputs. A positive scaleFactor divides,
+                // the reverse of UIntToStringForDisplay.
+                iData = (scaleFactor < 0) ? iData * (int)Math.Pow(10, -scaleFactor) : iData / (int)Math.Pow(10, scaleFactor);
             }
 
             if (bDecimal)

@@ -97,9 +97,13 @@ namespace MARIO_GUI.Tests
                 app.SetText("txtBoxStandAlonePageAcVoltRefExpected", "");
                 app.Click("btnStandAlonePageAcVoltRefSet1");
                 Assert.Equal("Input value is null, please input valid value!!!", app.TakeMessageBox());
-                app.SetText("txtBoxStandAlonePageAcVoltRefExpected", "23x");
-                app.Click("btnStandAlonePageAcVoltRefSet1");
-                Assert.Contains("Input string is not valid", app.TakeMessageBox());
+                // A lone minus and a second point are refused too.
+                foreach (string text in new[] { "23x", "-", "23..5" })
+                {
+                    app.SetText("txtBoxStandAlonePageAcVoltRefExpected", text);
+                    app.Click("btnStandAlonePageAcVoltRefSet1");
+                    Assert.Contains("Input string is not valid", app.TakeMessageBox());
+                }
 
                 // Polling goes on only while nothing is being written: a write begun by either click
                 // would have landed before two more cycles.
