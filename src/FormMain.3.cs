@@ -958,12 +958,9 @@ namespace MARIO_GUI
                            // In SEND_DATA, a notification is recognised by bytes 1, 3 and 4 (0xFF,
                            // 0x0F, 0x0C). The first 10 bytes are a dongle header and are stripped
                            // when the whole notification (byte 2 + 3) arrived in one chunk.
-                           // Otherwise the chunk is kept raw and DECODE_DATA gathers the rest.
-                           if (iRxLength < 5)
-                             {
-                                return;
-                             }
-                                if (buffer[1] == 0xFF && buffer[3] == 0x0F && buffer[4] == 0x0C)
+                           // Otherwise the chunk, also one too short to show those bytes, is kept
+                           // raw and DECODE_DATA gathers the rest.
+                                if (iRxLength > 0 && (iRxLength < 5 || (buffer[1] == 0xFF && buffer[3] == 0x0F && buffer[4] == 0x0C)))
                                 {
                                     if ((iRxLength > 10) && iRxLength == buffer[2] + 3)
                                     {
@@ -987,6 +984,7 @@ namespace MARIO_GUI
                             if (comm_i32RxLength > 10 && comm_i32RxLength == rcvBuffer[2] + 3)
                             {
                                 Array.Copy(rcvBuffer, 10, rcvBuffer, 0, comm_i32RxLength - 10);
+                                comm_i32RxLength -= 10;
                                 mg_eInitBle = eInitBle_t.SEND_DATA;
                             }
                             else if (comm_i32RxLength > rcvBuffer[2] + 3)
@@ -999,6 +997,12 @@ namespace MARIO_GUI
                             comm_i32RxLength = 0;
                             Array.Clear(rcvBuffer, 0, rcvBuffer.Length);
                         break;
+                }
+
+                // A notification still being gathered holds no whole frame to check yet.
+                if (mg_eInitBle == eInitBle_t.DECODE_DATA)
+                {
+                    return;
                 }
             }
             

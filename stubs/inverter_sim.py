@@ -365,8 +365,10 @@ class Sim:
             self.log('RX(gatt)', fr)
             r = self.g4(fr)
             if r:
-                self.emit(bytes([4, 0xFF, 7 + len(r), 0x0F, 0x0C, self.handle & 0xFF, self.handle >> 8,
-                                 0x25, 0, len(r)]) + r)
+                n = bytes([4, 0xFF, 7 + len(r), 0x0F, 0x0C, self.handle & 0xFF, self.handle >> 8, 0x25, 0, len(r)]) + r
+                step = self.a.chunk or len(n)
+                for i in range(0, len(n), step):
+                    self.emit(n[i:i + step])
 
     # ---------------------------------------------------------------- main loop
     def log(self, what, data):
@@ -432,6 +434,7 @@ def main():
     p.add_argument('--bin-status', type=int)
     p.add_argument('--ble', action='store_true')
     p.add_argument('--device', action='append', default=[], metavar='NAME,ADDR12HEX,SERIAL')
+    p.add_argument('--chunk', type=int, help='send each notification in pieces of this many bytes')
     p.add_argument('--log', action='store_true')
     a = p.parse_args()
     sim = Sim(a)

@@ -33,11 +33,13 @@ namespace MARIO_GUI.Tests
             return value.GetType().GetField(member).GetValue(value);
         }
 
-        [Fact]
-        public void DiscoveryListsEachDeviceOnceAndTheChosenOneIsPolledAfterConnect()
+        [Theory]
+        [InlineData("")]
+        [InlineData("--chunk 3")]   // notifications arriving in pieces, the first too short to show its header
+        public void DiscoveryListsEachDeviceOnceAndTheChosenOneIsPolledAfterConnect(string chunks)
         {
             using (var device = new StandIn("--ble --device R3-North,A1B2C3D4E5F6,0123456789ABC --device R3-North,A1B2C3D4E5F6,0123456789ABC",
-                                            "--device M5-South,0A0B0C0D0E0F,XY9 --set DC_PV1_VOLT_INDEX=3512 --set AC_FREQ_INDEX=6001 --set INVERTER_SN_INDEX=SN0123456789ABCDEF"))
+                                            "--device M5-South,0A0B0C0D0E0F,XY9 --set DC_PV1_VOLT_INDEX=3512 --set AC_FREQ_INDEX=6001 --set INVERTER_SN_INDEX=SN0123456789ABCDEF", chunks))
             using (var app = OpenBle(device, 2))
             {
                 var combo = (ComboBox)app.Find("cmbBLEDevice");
