@@ -77,6 +77,11 @@ namespace MARIO_GUI
                 MessageBox.Show(this, "Input value is null, please input valid value!!!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
+            if (!ushort.TryParse(txbModbusToolPageStartAddr.Text, out _))
+            {
+                MessageBox.Show(this, "Input value is not valid, please input a number from 0 to 65535!!!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             byte[] sendData = new byte[255];
             ushort modbusStartAddress = (ushort)(mg_u16SunSpecOffset + Convert.ToUInt16(txbModbusToolPageStartAddr.Text));
             ushort i = 0;
@@ -119,6 +124,7 @@ namespace MARIO_GUI
             int iShift = 64 - 16 * iRegNum;
             ulong u64Comb = 0;
             string sData = "";
+            ushort u16Addr;
 
             if ((rcvBuffer[1] & 0x80) != 0)
             {
@@ -156,7 +162,10 @@ namespace MARIO_GUI
                     // Signed: shifted up to bit 63 and back, which extends the sign of the top register.
                     sData = chbModbusToolPageFormatSigned.Checked ? ((long)(u64Comb << iShift) >> iShift).ToString() : u64Comb.ToString();
                 }
-                mg_ModbusToolPageLog("Read " + (ushort)(mg_u16SunSpecOffset + Convert.ToUInt16(txbModbusToolPageStartAddr.Text)) + " x" + iRegNum + ": " + sData.TrimEnd());
+                // The address box may have been changed since the request went out; text that is
+                // no longer a number counts as 0.
+                ushort.TryParse(txbModbusToolPageStartAddr.Text, out u16Addr);
+                mg_ModbusToolPageLog("Read " + (ushort)(mg_u16SunSpecOffset + u16Addr) + " x" + iRegNum + ": " + sData.TrimEnd());
             }
         }
     }

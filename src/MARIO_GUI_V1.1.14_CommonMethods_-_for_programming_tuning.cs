@@ -379,10 +379,15 @@ namespace MARIO_GUI
             {
 
                 // Empty boxes would make Convert throw, so they are rejected before the frame is
-                // built.
+                // built, and so is text that is not a number from 0 to 65535.
                 if (txbModbusToolPageStartAddr.Text == "" || txbModbusToolPageSize.Text == "")
                 {
                     mg_ModbusToolPageLog("Input value is null, please input valid value!!!");
+                    return;
+                }
+                if (!ushort.TryParse(txbModbusToolPageStartAddr.Text, out _) || !ushort.TryParse(txbModbusToolPageSize.Text, out _))
+                {
+                    mg_ModbusToolPageLog("Input value is not valid, please input a number from 0 to 65535!!!");
                     return;
                 }
 
@@ -393,8 +398,7 @@ namespace MARIO_GUI
                 sendData[i++] = 3;
 
                 // The offset and the user address are added in ushort arithmetic. A sum above
-                // 65535 wraps around. Text that is not a number, or is larger than 65535, makes
-                // Convert throw.
+                // 65535 wraps around.
                 modbusStartAddress = (ushort)(mg_u16SunSpecOffset + Convert.ToUInt16(txbModbusToolPageStartAddr.Text));
                 sendData[i++] = (byte)(modbusStartAddress >> 8);
                 sendData[i++] = (byte)(modbusStartAddress);

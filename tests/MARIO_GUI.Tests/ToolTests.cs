@@ -96,6 +96,8 @@ namespace MARIO_GUI.Tests
                 app.Do(() => ((CheckBox)app.Find("chbModbusToolPageFormatSigned")).Checked = false);
                 Assert.True(Logged(app, "Read 3 x2: 4294967294"));
 
+                app.SetText("txbModbusToolPageStartAddr", "abc");
+                Assert.True(Logged(app, "Input value is not valid, please input a number from 0 to 65535!!!"));
                 app.SetText("txbModbusToolPageStartAddr", "50");
                 Assert.True(Logged(app, "Exception 0x83: code 2"));
                 app.Click("btnModbusToolPageStart");
@@ -125,6 +127,10 @@ namespace MARIO_GUI.Tests
                 app.SetText("txbModbusToolPageData", " ");
                 app.Click("btnModbusToolPageStart");
                 Assert.Contains("Input value is null", app.TakeMessageBox());
+                app.SetText("txbModbusToolPageStartAddr", "x5");
+                app.SetText("txbModbusToolPageData", "9");
+                app.Click("btnModbusToolPageStart");
+                Assert.Contains("Input value is not valid", app.TakeMessageBox());
                 app.SetText("txbModbusToolPageStartAddr", "5");
                 app.SetText("txbModbusToolPageData", "7, 8 9");
                 app.Click("btnModbusToolPageStart");
