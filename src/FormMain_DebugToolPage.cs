@@ -332,7 +332,14 @@ namespace MARIO_GUI
             dataToSend[2] = mg_u8CommId;
             dataToSend[3] = 0x02;
 
-            // Convert.ToByte throws if the text is not a number in 0..255.
+            // Convert.ToByte throws if the text is not a number in 0..255, so such text stops the
+            // run first.
+            if (!Byte.TryParse(txbMcd.Text, out _) || !Byte.TryParse(txbScd.Text, out _))
+            {
+                mg_MultiCmdStop();
+                System.Windows.Forms.MessageBox.Show(" Please input MCD and SCD within range(0,255)! ", "Error", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                return;
+            }
             dataToSend[4] = System.Convert.ToByte(txbMcd.Text);
             dataToSend[5] = System.Convert.ToByte(txbScd.Text);
 
@@ -360,12 +367,16 @@ namespace MARIO_GUI
             dataToSend[1] = 0x05;
             dataToSend[2] = mg_u8CommId;
 
-            // Compares against "String" while the type combo is filled with "STRING", so for that
-            // entry the data text is parsed as a number.
-            if (cmbType.Text.ToString()!="String")
+            // Every write type (radFirstWrite_CheckedChanged) takes a number, except "String", whose
+            // text is sent as it is, and "Date" and "Time", whose fields are packed below.
+            if (cmbType.Text.ToString()!="String" && cmbType.Text != "Date" && cmbType.Text != "Time")
             {
-                // Int64.Parse throws on empty or non-numeric text.
-                data = System.Int64.Parse(txbData.Text);
+                if (!System.Int64.TryParse(txbData.Text, out data))
+                {
+                    mg_MultiCmdStop();
+                    System.Windows.Forms.MessageBox.Show(" Please input a number! ", "Error", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    return;
+                }
             }
             else
             {
@@ -466,7 +477,33 @@ namespace MARIO_GUI
                 dataToSend[3] += 0x02;
                 
             }
+            else if (cmbType.Text == "Date" || cmbType.Text == "Time")
+            {
+                // The fields as the type's tooltip shows them, 03/10/4/2018 (day of week, day,
+                // month, year) or 08:30:00, go a byte each, the year by its last two digits, as
+                // the inverter info page reads them back.
+                string[] asFields = txbData.Text.Split((cmbType.Text == "Date") ? '/' : ':');
+                UInt16 u16Field = 0;
+                dataToSend[3] = (byte)(asFields.Length + 2);
+                data = 0;
+                foreach (string sField in asFields)
+                {
+                    if (asFields.Length != (cmbType.Text == "Date" ? 4 : 3) || !UInt16.TryParse(sField, out u16Field))
+                    {
+                        mg_MultiCmdStop();
+                        System.Windows.Forms.MessageBox.Show((cmbType.Text == "Date") ? " Please input the date like 03/10/4/2018! " : " Please input the time like 08:30:00! ", "Error", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                        return;
+                    }
+                    data = (data << 8) | (u16Field % 100);
+                }
+            }
             
+            if (!Byte.TryParse(txbMcd.Text, out _) || !Byte.TryParse(txbScd.Text, out _))
+            {
+                mg_MultiCmdStop();
+                System.Windows.Forms.MessageBox.Show(" Please input MCD and SCD within range(0,255)! ", "Error", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                return;
+            }
             dataToSend[4] = System.Convert.ToByte(txbMcd.Text);
             dataToSend[5] = System.Convert.ToByte(txbScd.Text);			
 			// The high bit of SCD marks a write request; values of 0x80 and above are sent as they
@@ -475,9 +512,19 @@ namespace MARIO_GUI
 			{
 				dataToSend[5] = System.Convert.ToByte(dataToSend[5] + 0x80);
 			}
-            // Data bytes are packed most significant first, width picked by the length byte.
+            // String text is copied as it is, whatever its length. Other data bytes are packed
+            // most significant first, width picked by the length byte.
             // Example: Int 0x1234 gives 0x12, 0x34.
-            if (dataToSend[3] == 0x06)
+            if (cmbType.Text == "String")
+            {
+                for (j = 0; j < txbData.TextLength; j++)
+                {
+                    // Each char is truncated to its low byte, so only single-byte characters are
+                    // sent as they are.
+                    dataToSend[6 + j] = (Byte)txbData.Text.ToCharArray()[j];
+                }
+            }
+            else if (dataToSend[3] == 0x06)
             {
                 dataToSend[6] = System.Convert.ToByte((data >> 24) & 0xff);/* huge endia*/
                 dataToSend[7] = System.Convert.ToByte((data >> 16) & 0xff);
@@ -498,15 +545,6 @@ namespace MARIO_GUI
             else if (dataToSend[3] == 0x03)
             {
                 dataToSend[6] = System.Convert.ToByte((data)&0xff);
-            }
-            else if (cmbType.Text == "String")
-            {
-                for (j = 0; j < txbData.TextLength; j++)
-                {
-                    // Each char is truncated to its low byte, so only single-byte characters are
-                    // sent as they are.
-                    dataToSend[6 + j] = (Byte)txbData.Text.ToCharArray()[j];
-                }
             }
 
             // CRC spans bytes 0..length+3 and is placed right after the data, low byte first.
