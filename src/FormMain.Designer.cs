@@ -115,6 +115,7 @@ namespace MARIO_GUI
                         txtBoxPv1Volt.ForeColor = Color.Black;
                         break;
                     case e_COMMAND_INDEX_t.DC_PV1_CURR_INDEX:
+                        mg_sMeasValue.u16Pv1Curr = (ushort)i32Value;
                         txtBoxPv1Curr.Text = StrToDisp;
                         txtBoxPv1Curr.ForeColor = Color.Black;
                         break;
@@ -124,6 +125,7 @@ namespace MARIO_GUI
                         txtBoxPv2Volt.ForeColor = Color.Black;
                         break;
                     case e_COMMAND_INDEX_t.DC_PV2_CURR_INDEX:
+                        mg_sMeasValue.u16Pv2Curr = (ushort)i32Value;
                         txtBoxPv2Curr.Text = StrToDisp;
                         txtBoxPv2Curr.ForeColor = Color.Black;
                         break;
@@ -133,6 +135,7 @@ namespace MARIO_GUI
                         txtBoxPv3Volt.ForeColor = Color.Black;
                         break;
                     case e_COMMAND_INDEX_t.DC_PV3_CURR_INDEX:
+                        mg_sMeasValue.u16Pv3Curr = (ushort)i32Value;
                         txtBoxPv3Curr.Text = StrToDisp;
                         txtBoxPv3Curr.ForeColor = Color.Black;
                         break;
@@ -142,6 +145,7 @@ namespace MARIO_GUI
                         txtBoxPv4Volt.ForeColor = Color.Black;
                         break;
                     case e_COMMAND_INDEX_t.DC_PV4_CURR_INDEX:
+                        mg_sMeasValue.u16Pv4Curr = (ushort)i32Value;
                         txtBoxPv4Curr.Text = StrToDisp;
                         txtBoxPv4Curr.ForeColor = Color.Black;
                         break;

@@ -237,7 +237,7 @@ namespace MARIO_GUI
                     {
                         txtBoxDiagnosisPageErrData2.Text = "NAK";
                     }
-                    txtBoxDiagnosisPageErrList2.Text = mg_ErrorStatusDecode(mg_sInverterInfo.u32SafetyStatus);
+                    txtBoxDiagnosisPageErrList2.Text = mg_ErrorStatusDecode(mg_sInverterInfo.u32SafetyStatus, true);
                 }else if (checkBoxDiagnosisPagePowErrLast.Checked == true)
                 {
                     grpBoxtxtBoxDiagnosisPageErrStatus2.Visible = true;
@@ -271,7 +271,7 @@ namespace MARIO_GUI
                 {
                     txtBoxDiagnosisPageErrData1.Text = "NAK";
                 }
-                txtBoxDiagnosisPageErrList1.Text = mg_ErrorStatusDecode(mg_sInverterInfo.u32SafetyStatus);
+                txtBoxDiagnosisPageErrList1.Text = mg_ErrorStatusDecode(mg_sInverterInfo.u32SafetyStatus, true);
 
 
                 if (checkBoxDiagnosisPagePowErrLast.Checked == true)
@@ -317,18 +317,18 @@ namespace MARIO_GUI
         }
 
         /// <summary>
-        /// The table is chosen by comparing the value to the current status fields, not by an
-        /// explicit kind. If power and safety words are equal, the power table is used, so a safety
-        /// word may be listed with power texts.
+        /// The table is chosen by comparing the value to the current status fields. A safety word
+        /// is passed with bSafety, so it is listed with safety texts even when it equals a power
+        /// word.
         /// </summary>
-        private string mg_ErrorStatusDecode(UInt32 errorStatus)
+        private string mg_ErrorStatusDecode(UInt32 errorStatus, bool bSafety = false)
         {
 
             string errorList = null;
             // i is a Byte, which is enough for the 0..31 range and converts to int in the shift.
             Byte i = 0;
 
-            if( (errorStatus == mg_sInverterInfo.u32PowerStatus) || (errorStatus == mg_sInverterInfo.u32PowerStatusLast) )
+            if( !bSafety && ((errorStatus == mg_sInverterInfo.u32PowerStatus) || (errorStatus == mg_sInverterInfo.u32PowerStatusLast)) )
             {
                 for (i = 0; i < 32; i++)
                 {
