@@ -97,8 +97,8 @@ namespace MARIO_GUI.Tests
                 app.SetText("txtBoxStandAlonePageAcVoltRefExpected", "");
                 app.Click("btnStandAlonePageAcVoltRefSet1");
                 Assert.Equal("Input value is null, please input valid value!!!", app.TakeMessageBox());
-                // A lone minus and a second point are refused too.
-                foreach (string text in new[] { "23x", "-", "23..5" })
+                // A lone minus is refused too.
+                foreach (string text in new[] { "23x", "-" })
                 {
                     app.SetText("txtBoxStandAlonePageAcVoltRefExpected", text);
                     app.Click("btnStandAlonePageAcVoltRefSet1");

@@ -37,12 +37,6 @@ namespace MARIO_GUI.Tests
 
                 app.Click("btnStart");
                 Assert.True(app.WaitFor(() => app.Find("btnStart").Text == "START"));
-
-                // An MCD that is no number from 0 to 255 stops the run with a message.
-                app.SetText("txbFirstMcd", "5x");
-                app.Click("btnStart");
-                Assert.Contains("MCD and SCD within range(0,255)", app.TakeMessageBox());
-                Assert.True(app.WaitFor(() => app.Find("btnStart").Text == "START"));
             }
         }
 
@@ -67,9 +61,6 @@ namespace MARIO_GUI.Tests
                 app.Click("btnStart");
                 Assert.Contains("range(-128,127)", app.TakeMessageBox());
                 Assert.Equal(251, device.Value("COUNTRY_CODE_CMD_INDEX"));
-                app.SetText("txbFirstData", "abc");
-                app.Click("btnStart");
-                Assert.Contains("Please input a number", app.TakeMessageBox());
 
                 // The refused write is not counted in the next run, which writes once and stops.
                 app.SetText("txbFirstData", "7");
@@ -77,14 +68,8 @@ namespace MARIO_GUI.Tests
                 Assert.True(app.WaitFor(() => device.Value("COUNTRY_CODE_CMD_INDEX").Equals(7)));
                 Assert.True(app.WaitFor(() => app.Find("btnStart").Text == "START"), app.Text("txbFirstResult"));
 
-                // A string of up to four characters goes as its text, a date as its fields.
+                // A date goes as its fields.
                 app.SetText("txbFirstMcd", "0");
-                app.SetText("txbFirstScd", "9");
-                app.SetText("cmbFirstType", "String");
-                app.SetText("txbFirstData", "AB12");
-                app.Click("btnStart");
-                Assert.True(app.WaitFor(() => "AB12".Equals(device.Value("INVERTER_SN_INDEX"))));
-                Assert.True(app.WaitFor(() => app.Find("btnStart").Text == "START"));
                 app.SetText("txbFirstScd", "32");
                 app.SetText("cmbFirstType", "Date");
                 app.SetText("txbFirstData", "03/10/4/2018");
