@@ -451,8 +451,8 @@ namespace MARIO_GUI
             }
             else if (cmbType.Text == "String")
             {
-                // With commas, dataLength counts commas, so "1,2,3" gives 2. Without commas, each
-                // character is one byte.
+                // Each character, commas included, is one byte, as the text is copied below, so
+                // "1,2,3" gives 5.
                 if (txbData.Text.Contains(","))
                 {
                     dataLength = 0;
@@ -462,8 +462,8 @@ namespace MARIO_GUI
                         if (txbData.Text.Substring(j,1) == ",")
                         {
                             k = (byte)txbData.Text.IndexOf(",", k);
-                            dataLength++;
                         }
+                        dataLength++;
                     }
                     
                 }
