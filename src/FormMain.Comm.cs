@@ -280,7 +280,7 @@ namespace MARIO_GUI
             for (int i = start; i < start + maxLen; i++)
             {
                 buf = data[i];
-                result.Append(Convert.ToString(buf, DEFAULT_CONF_TRY_TIMES).PadLeft(3, '0').PadRight(4, ' '));
+                result.Append(Convert.ToString(buf, 10).PadLeft(3, '0').PadRight(4, ' '));
             }
 
             return result.ToString();
@@ -1065,7 +1065,7 @@ namespace MARIO_GUI
                         {
                             u64ReadEnergy = UINT64_NAK;
                         }
-                        else if (rcvBuffer[6] == 0 && rcvBuffer[7] == 0 && rcvBuffer[8] == 0 && rcvBuffer[9] == 0 && rcvBuffer[DEFAULT_CONF_TRY_TIMES] == 0 && rcvBuffer[11] == 0 && rcvBuffer[12] == 0 && rcvBuffer[13] == 0) // is cleared
+                        else if (rcvBuffer[6] == 0 && rcvBuffer[7] == 0 && rcvBuffer[8] == 0 && rcvBuffer[9] == 0 && rcvBuffer[10] == 0 && rcvBuffer[11] == 0 && rcvBuffer[12] == 0 && rcvBuffer[13] == 0) // is cleared
                         {
                             FirmwareUpdate.btnCycleProgram.Text = "CycleProgram";
                             FirmwareUpdate.btnAdd.Enabled = true;

@@ -84,10 +84,10 @@ namespace MARIO_GUI
             if (main_bSendSuccessFlag == false)
             {
                 mg_u16PacketTimeOutCnt++;
-                // Stepped (non-bin) mode times out after TIMER_PERIOD_MEDIUM ticks. It rewinds the
+                // Stepped (non-bin) mode times out after 50 ticks. It rewinds the
                 // data index to the start of the last record sent and the step to the last step,
                 // so FirmwareUpdateProcess resends the same frame.
-                if (mg_u16PacketTimeOutCnt > TIMER_PERIOD_MEDIUM && mg_bBinProgram == false)	//檢查是否接收封包逾時
+                if (mg_u16PacketTimeOutCnt > 50 && mg_bBinProgram == false)	//檢查是否接收封包逾時
                 {
                     if (mg_u32FirmwareDataIndex > 0
                         && mg_u32FirmwareDataIndex <= FirmwareUpdate.barProgress.Maximum)
@@ -106,7 +106,7 @@ namespace MARIO_GUI
                     FirmwareUpdateProcess();
                 }
 
-                else if(mg_u16PacketTimeOutCnt > 20*TIMER_PERIOD_MEDIUM && mg_bBinProgram == true)
+                else if(mg_u16PacketTimeOutCnt > 1000 && mg_bBinProgram == true)
                 {
                     if (mg_u32PacketNumber > 0
                     && mg_u32PacketNumber <= FirmwareUpdate.barProgress.Maximum)
@@ -503,7 +503,7 @@ namespace MARIO_GUI
                     mg_u32FirmwareDataLastIndex = mg_u32FirmwareDataIndex;
 
                     //0609 test
-                    if ((FirmwareUpdate.barProgress.Value * TIMER_PERIOD_BLE / mg_au8ProgramData.Length) > ((10 + u64TestCnt) % 99)
+                    if ((FirmwareUpdate.barProgress.Value * 100 / mg_au8ProgramData.Length) > ((10 + u64TestCnt) % 99)
                         && u64TestCnt % 2 == 0)
                     {
                         sTest = "Success";
@@ -541,7 +541,7 @@ namespace MARIO_GUI
             // The step just sent becomes the step whose reply the next call parses.
             eFirmwareUpdateLastStep = eFirmwareUpdateStep;
             FirmwareUpdate.barProgress.Value = (int)mg_u32FirmwareDataIndex;
-            FirmwareUpdate.Percent.Text = Convert.ToString(FirmwareUpdate.barProgress.Value * TIMER_PERIOD_BLE / mg_au8ProgramData.Length) + "%";
+            FirmwareUpdate.Percent.Text = Convert.ToString(FirmwareUpdate.barProgress.Value * 100 / mg_au8ProgramData.Length) + "%";
             // Starts the reply timeout that mg_vProgramUpdateProcess counts.
             main_bSendSuccessFlag = false;
         }
@@ -691,7 +691,7 @@ namespace MARIO_GUI
 
             // In bin mode the progress bar counts packets rather than bytes.
             FirmwareUpdate.barProgress.Value = (int)(mg_u32PacketNumber);
-            FirmwareUpdate.Percent.Text = Convert.ToString(FirmwareUpdate.barProgress.Value * TIMER_PERIOD_BLE / FirmwareUpdate.barProgress.Maximum) + "%";
+            FirmwareUpdate.Percent.Text = Convert.ToString(FirmwareUpdate.barProgress.Value * 100 / FirmwareUpdate.barProgress.Maximum) + "%";
             main_bSendSuccessFlag = false;
         }
         #endregion

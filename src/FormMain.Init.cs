@@ -223,10 +223,10 @@ namespace MARIO_GUI
              new MG_S_COMMANDS_t( 51,    6, e_FORMAT_t.FORMAT_INT16,   0,   -3,  0, 1001,  null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.AC_PF_INDEX                 ),
              new MG_S_COMMANDS_t( 51,   12, e_FORMAT_t.FORMAT_UINT32,  0,   0,   0, 100000,null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.AC_ENERGY_INDEX             ),
 
-             new MG_S_COMMANDS_t( 20,    7, e_FORMAT_t.FORMAT_UINT8,   0,   0,   0, TIMER_PERIOD_BLE, null,           e_bool_t.FALSE,  e_COMMAND_INDEX_t.COUNTRY_CODE_INDEX          ),
-             new MG_S_COMMANDS_t( 80,   10, e_FORMAT_t.FORMAT_UINT8,   0,   0,   0, TIMER_PERIOD_BLE, null,           e_bool_t.FALSE,  e_COMMAND_INDEX_t.COUNTRY_CODE_CMD_INDEX      ),
-             new MG_S_COMMANDS_t( TIMER_PERIOD_BLE, 67,  e_FORMAT_t.FORMAT_UINT8,  0,   0,  0, TIMER_PERIOD_BLE, null, e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_ACCESS_LEVEL ),
-             new MG_S_COMMANDS_t( TIMER_PERIOD_BLE, 125, e_FORMAT_t.FORMAT_UINT16, 0,   0,  0, 6532,   null,           e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_INSTALL_PIN ),
+             new MG_S_COMMANDS_t( 20,    7, e_FORMAT_t.FORMAT_UINT8,   0,   0,   0,  100,  null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.COUNTRY_CODE_INDEX          ),
+             new MG_S_COMMANDS_t( 80,   10, e_FORMAT_t.FORMAT_UINT8,   0,   0,   0,  100,  null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.COUNTRY_CODE_CMD_INDEX      ),
+             new MG_S_COMMANDS_t( 100,  67, e_FORMAT_t.FORMAT_UINT8,   0,   0,  0,   100,  null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_ACCESS_LEVEL ),
+             new MG_S_COMMANDS_t( 100, 125, e_FORMAT_t.FORMAT_UINT16,  0,   0,  0,  6532,  null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_INSTALL_PIN ),
              new MG_S_COMMANDS_t( 20,    4, e_FORMAT_t.FORMAT_UINT32, 0,   0,  0,        0,      null,                 e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_PRODUCTION_KEY      ),
              new MG_S_COMMANDS_t( 20,    5, e_FORMAT_t.FORMAT_UINT32, 0,   0,  0,        0,      null,                 e_bool_t.FALSE,  e_COMMAND_INDEX_t.CMD_PRODUCTION_PIN      ),
              new MG_S_COMMANDS_t( cmdCommType[1], cmdIndex[1],        e_FORMAT_t.FORMAT_UINT16, 0,   0,  0,        0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.DEVICE_RUN_STOP         ),
@@ -236,7 +236,7 @@ namespace MARIO_GUI
              new MG_S_COMMANDS_t( 110,  13, e_FORMAT_t.FORMAT_UINT16,  0,  -2,  0,     0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.DC_PV1_CURR_REF_INDEX       ),
              new MG_S_COMMANDS_t( 110,  14, e_FORMAT_t.FORMAT_UINT16,  0,  -2,  0,     0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.DC_PV2_CURR_REF_INDEX       ),
              new MG_S_COMMANDS_t( 110,  15, e_FORMAT_t.FORMAT_UINT16,  0,  -2,  0,     0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.DC_PV3_CURR_REF_INDEX       ),
-             new MG_S_COMMANDS_t( 110,  TIMER_PERIOD_BLE, e_FORMAT_t.FORMAT_UINT16,  0,  -2,  0,     0,      null,        e_bool_t.FALSE,  e_COMMAND_INDEX_t.DC_PV4_CURR_REF_INDEX       ),
+             new MG_S_COMMANDS_t( 110, 100, e_FORMAT_t.FORMAT_UINT16,  0,  -2,  0,     0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.DC_PV4_CURR_REF_INDEX       ),
 
              new MG_S_COMMANDS_t( 110,  29, e_FORMAT_t.FORMAT_UINT16,  0,  -1,  0,     0,      null,                      e_bool_t.FALSE,  e_COMMAND_INDEX_t.AC_VOLTAGE_REF_INDEX        ),
 

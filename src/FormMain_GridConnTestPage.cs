@@ -12,23 +12,21 @@ namespace MARIO_GUI
         /// </summary>
         private void mg_vGridConnTestPageInit()
         {
-            // MARIO_BARCODE_LENGTH and DEFAULT_CONF_TRY_TIMES are used here as command indices, so
-            // their values decide which commands can be configured.
             mg_au8GridConnTestPageConfCmdList = new
                 byte[]
             {
-                0, 1, 41, DEFAULT_CONF_TRY_TIMES, 34,
-                42, 43, 44, MARIO_BARCODE_LENGTH,
+                0, 1, 41, 10, 34,
+                42, 43, 44, 45,
                 39, 53
             };
 
             mg_au8GridConnTestPageUpdateCmdList = new
                 byte[]
                 {
-                0, 1, 6, DEFAULT_CONF_TRY_TIMES, 29, 39, 41,
-                42, 43, 44, MARIO_BARCODE_LENGTH,
+                0, 1, 6, 10, 29, 39, 41,
+                42, 43, 44, 45,
                 16, 18, 20, 22,
-                34, 49, TIMER_PERIOD_MEDIUM, 53
+                34, 49, 50, 53
                 };
 
             txtBoxGridConnPagePv1Volt.Text = "";

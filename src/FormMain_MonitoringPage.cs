@@ -18,16 +18,14 @@ namespace MARIO_GUI
             {
                 0, 1, 41, 34, 39, 53
             };
-            // Command indices polled on this page. DEFAULT_CONF_TRY_TIMES, TIMER_PERIOD_MEDIUM and
-            // the barcode length sit in this list as plain byte values, so changing one of those
-            // constants also changes which command is polled here.
+            // Command indices polled on this page.
             mg_au8MonitoringPageUpdateCmdList = new
                 byte[]
                 {
-                0, 1, 6, DEFAULT_CONF_TRY_TIMES, 39,
+                0, 1, 6, 10, 39,
                 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21,
                 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32,
-                34, 49, TIMER_PERIOD_MEDIUM, 53
+                34, 49, 50, 53
                 };
 
             // Fields are cleared, not zeroed, so a reading that has never arrived cannot be

@@ -12,12 +12,11 @@ namespace MARIO_GUI
         /// </summary>
         private void mg_vOpenLoopTestPageInit()
         {
-            // These entries are sent as e_COMMAND_INDEX_t values. The constants in the list only
-            // work if their values match real command indices.
+            // These entries are sent as e_COMMAND_INDEX_t values.
             mg_au8OpenLoopTestPageConfCmdList = new
                 byte[]
             {
-                0, 1, DEFAULT_CONF_TRY_TIMES, 34,
+                0, 1, 10, 34,
                 39, 40, 41, 53
             };
 
@@ -26,9 +25,9 @@ namespace MARIO_GUI
             mg_au8OpenLoopTestPageUpdateCmdList = new
                 byte[]
                 {
-                0, 1, 6, DEFAULT_CONF_TRY_TIMES, 29, 39,
+                0, 1, 6, 10, 29, 39,
                 16, 18, 20, 22,
-                34, 40, 41, 49, TIMER_PERIOD_MEDIUM, 53
+                34, 40, 41, 49, 50, 53
                 };
 
             txtBoxOpenLoopPageReceivedType.Text = "";            

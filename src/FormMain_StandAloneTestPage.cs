@@ -14,16 +14,16 @@ namespace MARIO_GUI
             mg_au8StandAloneTestPageConfCmdList = new
                 byte[]
             {
-                0, 1, DEFAULT_CONF_TRY_TIMES, 34,
+                0, 1, 10, 34,
                 39, 41, 46, 53
             };
 
             mg_au8StandAloneTestPageUpdateCmdList = new
                 byte[]
                 {
-                0, 1, 6, DEFAULT_CONF_TRY_TIMES, 29, 39,
+                0, 1, 6, 10, 29, 39,
                 16, 18, 20, 22,
-                34, 41, 46, 49, TIMER_PERIOD_MEDIUM, 53
+                34, 41, 46, 49, 50, 53
                 };
 
             txtBoxStandAlonePagePv1Volt.Text = "";
