@@ -20,9 +20,8 @@ namespace MARIO_GUI
         {
             string sValue;
 
-            // Both the 32-bit NAK marker and 65535 (a 16-bit all-ones value) are shown as NAK
-            // text.
-            if (value == UINT32_NAK || value == 65535)
+            // Both the 32-bit and the 16-bit NAK markers are shown as NAK text.
+            if (value == UINT32_NAK || value == UINT16_NAK)
             {
                sValue = STRING_NAK;
             }
@@ -66,7 +65,7 @@ namespace MARIO_GUI
         /// <summary>
         /// Parses an optional leading '-' and at most an inner '.', then scales by 10^-scaleFactor.
         /// For example, "1.5" with -1 gives 15 * 10 / 10 = 15. An empty string returns 0, and bad
-        /// input returns 0x7FFFFFFF after a warning.
+        /// input returns INT32_MAX after a warning.
         /// </summary>
         private int StringToInt(string sData, int scaleFactor)
         {
@@ -131,7 +130,7 @@ namespace MARIO_GUI
                                        "Warning",
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 mg_u32MonThreSetErrCnt++;
-                return (0x7FFFFFFF);
+                return (INT32_MAX);
             }
 
             if (sData.StartsWith("-"))
@@ -220,7 +219,7 @@ namespace MARIO_GUI
 
         private int ByteArrayToInt32(byte[] data, int maxLen, int start)
         {
-            int iRet = 0x7FFFFFFF;
+            int iRet = INT32_NAK;
 
             if (maxLen == 4)
             {
@@ -460,7 +459,7 @@ namespace MARIO_GUI
             comm_i32RxCycleNum = 0;
             comm_i32RxLength = 0;
 
-            comm_u8ReportFormat = 0;  
+            comm_u8ReportFormat = REPORT_HEX_FORMAT;  
         }
 
         // Summary:
@@ -599,7 +598,7 @@ namespace MARIO_GUI
 
             if (tabControl1.SelectedTab == tabPageMon)
             {
-                Led_CommTxBehavior(e_LED_t.PROGRAM, 20, 2);
+                Led_CommTxBehavior(e_LED_t.PROGRAM, LED_PERIOD_NUM, LED_ON_WIDTH_NUM);
             }
             else
             {
@@ -640,7 +639,7 @@ namespace MARIO_GUI
             i = (byte)index;
 
             dataOut[0] = 0x02;
-            dataOut[1] = 0x05;
+            dataOut[1] = ECB_ENQ;
             dataOut[2] = mg_u8CommId;
 
             if (access == AccessType.RWF_READ)
@@ -709,7 +708,7 @@ namespace MARIO_GUI
             i = (byte)index;
 
             dataOut[0] = 0x02;
-            dataOut[1] = 0x05;
+            dataOut[1] = ECB_ENQ;
             dataOut[2] = mg_u8CommId;
 
             if (access == AccessType.RWF_READ)
@@ -766,7 +765,7 @@ namespace MARIO_GUI
                 {
                     maxTimeOutCnt = 5000;
                 }
-            else if (tmrPeriod.Interval.Equals(20))
+            else if (tmrPeriod.Interval.Equals(TIMER_PERIOD_SMALL))
                 {
                     maxTimeOutCnt = 250;
                 }
@@ -820,7 +819,7 @@ namespace MARIO_GUI
 
                 //Reset all variables related with Access Level Function!
                 cmd_bGetAccessSuccessFlag = false;
-                cmd_u8AccessLevel = 0xFF;
+                cmd_u8AccessLevel = UINT8_NAK;
                 LogAux("CMD Timeout occur! \nAfter " + CMD_TIMEOUT_SECONDS + " seconds.");
 
             }
@@ -1021,7 +1020,7 @@ namespace MARIO_GUI
                     comm_i32RxCounter++;//COM Rx Cnt
                     if (tabControl1.SelectedTab == tabPageMon)
                     {
-                        Led_CommRxBehavior(e_LED_t.PROGRAM, 20, 2);
+                        Led_CommRxBehavior(e_LED_t.PROGRAM, LED_PERIOD_NUM, LED_ON_WIDTH_NUM);
                     }
                     else
                     {
@@ -1032,9 +1031,9 @@ namespace MARIO_GUI
                     //Clear the timer of no data received 
                     mg_u16PacketTimeOutCnt = 0;
 
-                    // Byte 1 of 0x15 marks a NAK reply. This branch only takes it for frames
+                    // ECB_NAK in byte 1 marks a NAK reply. This branch only takes it for frames
                     // shorter than 10 bytes.
-                    if (comm_i32RxLength < 10 && rcvBuffer[1] == 0x15)//Response failed
+                    if (comm_i32RxLength < 10 && rcvBuffer[1] == ECB_NAK)//Response failed
                     {
                         comm_i32RxLength = 0;
                         comm_bNAKFlag = true;
@@ -1061,7 +1060,7 @@ namespace MARIO_GUI
                     // To display the data if reading energy.
                     if (rcvBuffer[4] == 0x19 && rcvBuffer[5] == 0x01 && FirmwareUpdate.btnCycleProgram.Text == "CycleProgress" && FirmwareUpdate.bClosed == false)
                     {
-                        if (rcvBuffer[1] == 0x15)  // read energy NAK
+                        if (rcvBuffer[1] == ECB_NAK)  // read energy NAK
                         {
                             u64ReadEnergy = UINT64_NAK;
                         }
@@ -1135,9 +1134,9 @@ namespace MARIO_GUI
             }
             else
             {
-                // Index 53 means the update command list is being run, so the current command
-                // comes from that list instead of the configuration index.
-                main_u8CurrentIndex = (main_u8CurrentConfIndex == 53) ? main_au8UpdateCmdList[main_u8CurrentUpdateListIndex] : main_u8CurrentConfIndex;
+                // LENGTH_OF_COMMAND_LIST means no configuration is pending, so the current command
+                // comes from the update list instead of the configuration index.
+                main_u8CurrentIndex = (main_u8CurrentConfIndex == LENGTH_OF_COMMAND_LIST) ? main_au8UpdateCmdList[main_u8CurrentUpdateListIndex] : main_u8CurrentConfIndex;
                 if (main_bSendSuccessFlag == true)
                 {
                     if (comm_bNAKFlag == false)

@@ -387,7 +387,7 @@ namespace MARIO_GUI
                 // slot 8, and a frame of 6+2-1+2 = 9 bytes.
                 case eFirmwareUpdateStep_t.READ_SIGNATURE_PART1:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
                     SendData[4] = mg_au8BootMcd;
@@ -402,7 +402,7 @@ namespace MARIO_GUI
                     break;
                 case eFirmwareUpdateStep_t.READ_SIGNATURE_PART2:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
                     SendData[4] = mg_au8BootMcd;
@@ -415,7 +415,7 @@ namespace MARIO_GUI
                     break;
                 case eFirmwareUpdateStep_t.READ_SIGNATURE_PART3:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
                     SendData[4] = mg_au8BootMcd;
@@ -428,7 +428,7 @@ namespace MARIO_GUI
                     break;
                 case eFirmwareUpdateStep_t.READ_START_BOOT:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
                     SendData[4] = mg_au8BootMcd;
@@ -443,7 +443,7 @@ namespace MARIO_GUI
                 // frame is 10 bytes.
                 case eFirmwareUpdateStep_t.WRITE_START_BOOT:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
                     SendData[4] = mg_au8BootMcd;
@@ -457,7 +457,7 @@ namespace MARIO_GUI
                     break;
                 case eFirmwareUpdateStep_t.WRITE_ERASE_FLASH:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
                     SendData[4] = mg_au8BootMcd;
@@ -471,7 +471,7 @@ namespace MARIO_GUI
                     break;
                 case eFirmwareUpdateStep_t.WAIT_EREASE_FLASH:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
                     SendData[4] = mg_au8BootMcd;
@@ -489,7 +489,7 @@ namespace MARIO_GUI
                 // Convert.ToByte throw OverflowException.
                 case eFirmwareUpdateStep_t.WRITE_FIRMWARE_DATA:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = Convert.ToByte(mg_au8ProgramData[mg_u32FirmwareDataIndex] + 5 + 2);
                     SendData[4] = mg_au8BootMcd;
@@ -522,7 +522,7 @@ namespace MARIO_GUI
                 // Same command as boot start, but with payload 0x00 instead of 0xDB.
                 case eFirmwareUpdateStep_t.UPDATA_OVER:
                     SendData[0] = 0x02;
-                    SendData[1] = 0x05;
+                    SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
                     SendData[4] = mg_au8BootMcd;
@@ -564,7 +564,7 @@ namespace MARIO_GUI
             {
                 case mg_sProgramStatus.sendUpdateRequest:   //傳送開始更新封包
                     SendData[0] = mg_u8CommId;
-                    SendData[1] = 0x42;
+                    SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     SendData[2] = 0x06;
                     // The type byte depends on the image size: 65534 bytes selects 0xcd, and the
                     // listed larger sizes select 0xfe. For any other size, slot 3 keeps its
@@ -594,7 +594,7 @@ namespace MARIO_GUI
                     break;
                 case mg_sProgramStatus.sendBlockData: //傳送韌體資料封包
                     SendData[0] = mg_u8CommId;
-                    SendData[1] = 0x42;
+                    SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     // Same size rule as the request: 65534 bytes uses 0xde and the listed sizes
                     // use 0xee.
                     if (mg_u32BlockDataLength == 65534)
@@ -648,7 +648,7 @@ namespace MARIO_GUI
                 // 0x3F, 71 bytes in all with the CRC.
                 case mg_sProgramStatus.sendEndBlockData:    //傳送結束韌體更新封包
                     SendData[0] = mg_u8CommId;
-                    SendData[1] = 0x42;
+                    SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     SendData[3] = 0xdf;
                     SendData[4] = (byte)(FirmwareUpdate.mg_u32CrcData >> 24);
                     SendData[5] = (byte)(FirmwareUpdate.mg_u32CrcData >> 16);

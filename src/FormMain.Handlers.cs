@@ -159,7 +159,7 @@ namespace MARIO_GUI
             // low then high, 0x03.
             byte[] numArray = new byte[byte.MaxValue];
             numArray[0] = (byte)2;
-            numArray[1] = (byte)5;
+            numArray[1] = ECB_ENQ;
             numArray[2] = this.mg_u8CommId;
             numArray[3] = (byte)2;
             numArray[4] = this.mg_au8BootMcd;
@@ -182,7 +182,7 @@ namespace MARIO_GUI
             byte[] buffer = new byte[byte.MaxValue];
             byte length = 0;
             buffer[0] = this.mg_u8CommId;
-            buffer[1] = (byte)66;
+            buffer[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
             buffer[2] = (byte)6;
             this.mg_u32BlockDataLength = this.FirmwareUpdate.mg_u32BinDataLength;
             // An image length of 65534 gets class 205, and the listed larger sizes get 254. Any
@@ -224,7 +224,7 @@ namespace MARIO_GUI
             // argument 1 in place of the boot command and 6.
             byte[] numArray = new byte[byte.MaxValue];
             numArray[0] = (byte)2;
-            numArray[1] = (byte)5;
+            numArray[1] = ECB_ENQ;
             numArray[2] = this.mg_u8CommId;
             numArray[3] = (byte)2;
             numArray[4] = (byte)25;
@@ -421,8 +421,8 @@ namespace MARIO_GUI
             this.main_bButtonClickedFlag = false;
             this.main_i32UpdateCycleCnt = 0;
             this.main_u32LoopCnt = 0U;
-            // Configuration polling restarts from index 53.
-            this.main_u8CurrentConfIndex = (byte)53;
+            // No configuration index is pending.
+            this.main_u8CurrentConfIndex = LENGTH_OF_COMMAND_LIST;
             this.main_u8CurrentUpdateListIndex = (byte)0;
             this.main_eAccessType = FormMain.AccessType.READ;
             this.main_i32ConfTryCounter = 0;
@@ -473,10 +473,10 @@ namespace MARIO_GUI
         {
             if (this.SendCmd.Count != 0)
                 this.tmrPeriod.Interval = System.Convert.ToInt32(this.cmbInterval.Text.Substring(0, this.cmbInterval.Text.Length - 2)) / 3;
-            // The period never goes below 20 ms, even when no command is enabled.
-            if (this.tmrPeriod.Interval >= 20)
+            // The period never goes below TIMER_PERIOD_SMALL (20 ms), even when no command is enabled.
+            if (this.tmrPeriod.Interval >= TIMER_PERIOD_SMALL)
                 return;
-            this.tmrPeriod.Interval = 20;
+            this.tmrPeriod.Interval = TIMER_PERIOD_SMALL;
         }
 
         private void chbFirstEn_CheckedChanged(object sender, EventArgs e)
@@ -632,7 +632,7 @@ namespace MARIO_GUI
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string str = " Version:1.1.14\n Release Level: " + "3" + "\n Based on Microsoft Visual Studio 2010 \n Reserved by Northwind Labs";
+            string str = " Version:" + MG_VERSION + "\n Release Level: " + MG_RELEASE_LEVEL + "\n Based on Microsoft Visual Studio 2010 \n Reserved by Northwind Labs";
             int num = (int)MessageBox.Show((IWin32Window)this, str, "About MARIO_GUI", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 

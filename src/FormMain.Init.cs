@@ -317,20 +317,20 @@ namespace MARIO_GUI
         {
             mg_sInverterInfo.sSn = "";
             mg_sInverterInfo.sMaterialGroup = "";
-            mg_sInverterInfo.u16OperMode = 65535;
-            mg_sInverterInfo.u16RunStop = 65535;
-            mg_sInverterInfo.u16InvType = 65535;
-            mg_sInverterInfo.u16Pv1CurrRef = 65535;
-            mg_sInverterInfo.u16Pv2CurrRef = 65535;
-            mg_sInverterInfo.u16Pv3CurrRef = 65535;
-            mg_sInverterInfo.u16AcVoltRef  = 65535;
+            mg_sInverterInfo.u16OperMode = UINT16_NAK;
+            mg_sInverterInfo.u16RunStop = UINT16_NAK;
+            mg_sInverterInfo.u16InvType = UINT16_NAK;
+            mg_sInverterInfo.u16Pv1CurrRef = UINT16_NAK;
+            mg_sInverterInfo.u16Pv2CurrRef = UINT16_NAK;
+            mg_sInverterInfo.u16Pv3CurrRef = UINT16_NAK;
+            mg_sInverterInfo.u16AcVoltRef  = UINT16_NAK;
             mg_sInverterInfo.u32PowerStatus = UINT32_NAK;
             mg_sInverterInfo.u32SafetyStatus = UINT32_NAK;
             mg_sInverterInfo.u32PowerStatusLast = UINT32_NAK;
-            mg_sInverterInfo.u8CountryCode = 255;
-            mg_sInverterInfo.u8CountryCodeCmd = 255;
+            mg_sInverterInfo.u8CountryCode = UINT8_NAK;
+            mg_sInverterInfo.u8CountryCodeCmd = UINT8_NAK;
             mg_sInverterInfo.i32OpenLoopTestRegister = int.MaxValue;
-            mg_sInverterInfo.u8ConfigStatus = 255;
+            mg_sInverterInfo.u8ConfigStatus = UINT8_NAK;
 
             mg_sCmdFromComm.sSn = "";
             mg_sCmdFromComm.sMaterialGroup = "";
@@ -466,11 +466,11 @@ namespace MARIO_GUI
             {
                 hexBuffer = data[i];
 
-                if (comm_u8ReportFormat == 1)
+                if (comm_u8ReportFormat == REPORT_DEC_FORMAT)
                 {
                     sb.Append(Convert.ToString(hexBuffer, 10).PadLeft(3, '0').PadRight(4, ' '));
                 }
-                else if (comm_u8ReportFormat == 0)
+                else if (comm_u8ReportFormat == REPORT_HEX_FORMAT)
                 {
                     sb.Append(Convert.ToString(hexBuffer, 16).PadLeft(2, '0').PadRight(3, ' '));
                 }

@@ -48,35 +48,35 @@ namespace MARIO_GUI
                         break;
                     case e_COMMAND_INDEX_t.OPER_MODE_INDEX:
                         mg_sInverterInfo.u16OperMode = (ushort)i32Value;
-                        if (mg_sInverterInfo.u16OperMode == 0)
+                        if (mg_sInverterInfo.u16OperMode == OPEN_LOOP_MODE)
                         {
                             txtBoxOpMode.Text = "Open Loop Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 6)
+                        else if (mg_sInverterInfo.u16OperMode == STAND_ALONE_MODE)
                         {
                             txtBoxOpMode.Text = "Stand Alone Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 1)
+                        else if (mg_sInverterInfo.u16OperMode == AC_CURR_MODE)
                         {
                             txtBoxOpMode.Text = "AC Current Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 2)
+                        else if (mg_sInverterInfo.u16OperMode == BULK_VOLT_MODE)
                         {
                             txtBoxOpMode.Text = "Bulk Voltage Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 3)
+                        else if (mg_sInverterInfo.u16OperMode == DC_CURR_MODE)
                         {
                             txtBoxOpMode.Text = "DC Current Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 4)
+                        else if (mg_sInverterInfo.u16OperMode == DC_VOLT_MODE)
                         {
                             txtBoxOpMode.Text = "DC Voltage Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 5)
+                        else if (mg_sInverterInfo.u16OperMode == MPPT_MODE)
                         {
                             txtBoxOpMode.Text = "MPPT Mode";
                         }
-                        else if (mg_sInverterInfo.u16OperMode == 7)
+                        else if (mg_sInverterInfo.u16OperMode == ATS_MODE)
                         {
                             txtBoxOpMode.Text = "ATS Mode";
                         }
@@ -255,7 +255,7 @@ namespace MARIO_GUI
                     mg_sInverterInfo.sSn = STRING_NAK;
                     for (int i = 0; i < 18; i++)
                     {
-                        mg_au8SerialNumber[i] = 0xFF;
+                        mg_au8SerialNumber[i] = UINT8_NAK;
                     }
                     txtBoxSn.Text = STRING_NAK;
                     txtBoxSn.ForeColor = Color.Red;
@@ -266,18 +266,18 @@ namespace MARIO_GUI
                     txtBoxMatGrp.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.WRITE_ALL_CONFIG_INDEX:
-                    mg_sInverterInfo.u8ConfigStatus = 0xFF;
+                    mg_sInverterInfo.u8ConfigStatus = UINT8_NAK;
                     break;
                 case e_COMMAND_INDEX_t.OPER_MODE_INDEX:
-                    mg_sInverterInfo.u16OperMode = 0xFFFF;
+                    mg_sInverterInfo.u16OperMode = UINT16_NAK;
                     txtBoxOpMode.Text = STRING_NAK;
                     txtBoxOpMode.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DEVICE_RUN_STOP:
-                    mg_sInverterInfo.u16RunStop = 0xFFFF;
+                    mg_sInverterInfo.u16RunStop = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.INVERTER_TYPE_INDEX:
-                    mg_sInverterInfo.u16InvType = 0xFFFF;
+                    mg_sInverterInfo.u16InvType = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.MON_START_INDEX:
                     txtBoxTempFilterBoardNtc1.Text = STRING_NAK;
@@ -300,42 +300,42 @@ namespace MARIO_GUI
                     txtBoxTempSysBoardNtc.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV1_VOLT_INDEX:
-                    mg_sMeasValue.u16Pv1Volt = 0xFFFF;
+                    mg_sMeasValue.u16Pv1Volt = UINT16_NAK;
                     txtBoxPv1Volt.Text = STRING_NAK;
                     txtBoxPv1Volt.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV1_CURR_INDEX:
-                    mg_sMeasValue.u16Pv1Curr = 0xFFFF;
+                    mg_sMeasValue.u16Pv1Curr = UINT16_NAK;
                     txtBoxPv1Curr.Text = STRING_NAK;
                     txtBoxPv1Curr.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV2_VOLT_INDEX:
-                    mg_sMeasValue.u16Pv2Volt = 0xFFFF;
+                    mg_sMeasValue.u16Pv2Volt = UINT16_NAK;
                     txtBoxPv2Volt.Text = STRING_NAK;
                     txtBoxPv2Volt.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV2_CURR_INDEX:
-                    mg_sMeasValue.u16Pv2Curr = 0xFFFF;
+                    mg_sMeasValue.u16Pv2Curr = UINT16_NAK;
                     txtBoxPv2Curr.Text = STRING_NAK;
                     txtBoxPv2Curr.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV3_VOLT_INDEX:
-                    mg_sMeasValue.u16Pv3Volt = 0xFFFF;
+                    mg_sMeasValue.u16Pv3Volt = UINT16_NAK;
                     txtBoxPv3Volt.Text = STRING_NAK;
                     txtBoxPv3Volt.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV3_CURR_INDEX:
-                    mg_sMeasValue.u16Pv3Curr = 0xFFFF;
+                    mg_sMeasValue.u16Pv3Curr = UINT16_NAK;
                     txtBoxPv3Curr.Text = STRING_NAK;
                     txtBoxPv3Curr.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV4_VOLT_INDEX:
-                    mg_sMeasValue.u16Pv4Volt = 0xFFFF;
+                    mg_sMeasValue.u16Pv4Volt = UINT16_NAK;
                     txtBoxPv4Volt.Text = STRING_NAK;
                     txtBoxPv4Volt.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV4_CURR_INDEX:
-                    mg_sMeasValue.u16Pv4Curr = 0xFFFF;
+                    mg_sMeasValue.u16Pv4Curr = UINT16_NAK;
                     txtBoxPv4Curr.Text = STRING_NAK;
                     txtBoxPv4Curr.ForeColor = Color.Red;
                     break;
@@ -378,37 +378,37 @@ namespace MARIO_GUI
                     txtBoxAcEnergy.ForeColor = Color.Red;
                     break;
                 case e_COMMAND_INDEX_t.COUNTRY_CODE_INDEX:
-                    mg_sInverterInfo.u8CountryCode = 0xFF;
+                    mg_sInverterInfo.u8CountryCode = UINT8_NAK;
                     break;
                 case e_COMMAND_INDEX_t.COUNTRY_CODE_CMD_INDEX:
-                    mg_sInverterInfo.u8CountryCodeCmd = 0xFF;
+                    mg_sInverterInfo.u8CountryCodeCmd = UINT8_NAK;
                     break;
                 case e_COMMAND_INDEX_t.CMD_ACCESS_LEVEL:
-                    cmd_u8AccessLevel = 0xFF;
+                    cmd_u8AccessLevel = UINT8_NAK;
                     break;
                 case e_COMMAND_INDEX_t.CMD_PRODUCTION_KEY:
                     for (int i = 0; i < 18; i++)
                     {
-                        mg_au8ProductionKey[i] = 0xFF;
+                        mg_au8ProductionKey[i] = UINT8_NAK;
                     }
                     break;
                 case e_COMMAND_INDEX_t.DC_PV1_CURR_REF_INDEX:
-                    mg_sInverterInfo.u16Pv1CurrRef = 0xFFFF;
+                    mg_sInverterInfo.u16Pv1CurrRef = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV2_CURR_REF_INDEX:
-                    mg_sInverterInfo.u16Pv2CurrRef = 0xFFFF;
+                    mg_sInverterInfo.u16Pv2CurrRef = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV3_CURR_REF_INDEX:
-                    mg_sInverterInfo.u16Pv3CurrRef = 0xFFFF;
+                    mg_sInverterInfo.u16Pv3CurrRef = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.DC_PV4_CURR_REF_INDEX:
-                    mg_sInverterInfo.u16Pv4CurrRef = 0xFFFF;
+                    mg_sInverterInfo.u16Pv4CurrRef = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.OPEN_LOOP_TEST_INDEX:
-                    mg_sInverterInfo.i32OpenLoopTestRegister = (int)int.MaxValue;
+                    mg_sInverterInfo.i32OpenLoopTestRegister = int.MaxValue;
                     break;
                 case e_COMMAND_INDEX_t.AC_VOLTAGE_REF_INDEX:
-                    mg_sInverterInfo.u16AcVoltRef = 0xFFFF;
+                    mg_sInverterInfo.u16AcVoltRef = UINT16_NAK;
                     break;
                 case e_COMMAND_INDEX_t.POWER_ERR_STATUS_INDEX:
                     mg_sInverterInfo.u32PowerStatus = UINT32_NAK;
@@ -438,14 +438,14 @@ namespace MARIO_GUI
         void Main_CommonBlockUpdateDisplay()
         {
             // Operation Status function
-            if (mg_sInverterInfo.u16RunStop == 1)
+            if (mg_sInverterInfo.u16RunStop == DEVICE_RUN)
             {
                 btnDeviceRun.BackColor = Color.Green;
                 btnDeviceStop.BackColor = Color.White;
                 txtBoxOpStatus.Text = "Normal Operation";
                 ledNormOper.BackColor = Color.Green;
             }
-            else if (mg_sInverterInfo.u16RunStop == 0)
+            else if (mg_sInverterInfo.u16RunStop == DEVICE_STOP)
             {
                 btnDeviceRun.BackColor = Color.White;
                 btnDeviceStop.BackColor = Color.Red;
@@ -463,27 +463,27 @@ namespace MARIO_GUI
             // Country Code function
             switch (mg_sInverterInfo.u8CountryCodeCmd)
             {
-                case 0:
+                case GRID_220V_50HZ:
                     btnGridTypeCn.BackColor = Color.DodgerBlue;
                     btnGridTypeUs208.BackColor = Color.White;
                     btnGridTypeUs240.BackColor = Color.White;
                     btnGridTypeAu.BackColor = Color.White;
                     break;
-                case 15:
-                case 25:
+                case GRID_208V_60HZ:
+                case GRID_208V_60HZ_1547A:
                     btnGridTypeCn.BackColor = Color.White;
                     btnGridTypeUs208.BackColor = Color.DodgerBlue;
                     btnGridTypeUs240.BackColor = Color.White;
                     btnGridTypeAu.BackColor = Color.White;
                     break;
-                case 17:
-                case 27:
+                case GRID_240V_60HZ:
+                case GRID_240V_60HZ_1547A:
                     btnGridTypeCn.BackColor = Color.White;
                     btnGridTypeUs208.BackColor = Color.White;
                     btnGridTypeUs240.BackColor = Color.DodgerBlue;
                     btnGridTypeAu.BackColor = Color.White;
                     break;
-                case 60:
+                case GRID_230V_50HZ:
                     btnGridTypeCn.BackColor = Color.White;
                     btnGridTypeUs208.BackColor = Color.White;
                     btnGridTypeUs240.BackColor = Color.White;
@@ -609,7 +609,7 @@ namespace MARIO_GUI
             switch (eIndex)
             {
                 case e_COMMAND_INDEX_t.INVERTER_TYPE_INDEX:
-                    if (mg_sInverterInfo.u16InvType == 0xFFFF)
+                    if (mg_sInverterInfo.u16InvType == UINT16_NAK)
                     {
                         sReturn = STRING_NAK;
                     }
@@ -641,11 +641,11 @@ namespace MARIO_GUI
                     sReturn = UIntToStringForDisplay(mg_sInverterInfo.u16AcVoltRef, mg_asCommand[(byte)e_COMMAND_INDEX_t.AC_VOLTAGE_REF_INDEX].i32ScaleFactor);
                     break;
                 case e_COMMAND_INDEX_t.DEVICE_RUN_STOP:
-                    if (mg_sInverterInfo.u16RunStop == 1)
+                    if (mg_sInverterInfo.u16RunStop == DEVICE_RUN)
                     {
                         sReturn = STRING_RUN;
                     }
-                    else if (mg_sInverterInfo.u16RunStop == 0xFFFF)
+                    else if (mg_sInverterInfo.u16RunStop == UINT16_NAK)
                     {
                         sReturn = STRING_NAK;
                     }

@@ -72,7 +72,7 @@ namespace MARIO_GUI
         {
             cmd_i32GetAccessLevel = CMD_PWD_ACCESS_LVL_CUSTOMER;
             cmd_bGetAccessSuccessFlag = false;
-            cmd_u8AccessLevel = 0xFF;
+            cmd_u8AccessLevel = UINT8_NAK;
             cmd_u32TimeoutCnt = 0;
         }
 

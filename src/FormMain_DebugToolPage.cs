@@ -95,7 +95,7 @@ namespace MARIO_GUI
 
             // The button text doubles as the mode state: "START" means normal polling, anything
             // else means the debug tool is running.
-            btnStart.Text = "START";
+            btnStart.Text = STRING_START;
         }
 
         private void mg_vDebugToolPageProcess()
@@ -130,7 +130,7 @@ namespace MARIO_GUI
                     }
                 }
             }
-            else if (btnStart.Text == "START")/* normal process clicked*/
+            else if (btnStart.Text == STRING_START)/* normal process clicked*/
             {
                 mg_DebugToolPageUpdateProcess();
             }
@@ -328,7 +328,7 @@ namespace MARIO_GUI
             ushort sendlength = 0;
 
             dataToSend[0] = 0x02;
-            dataToSend[1] = 0x05;
+            dataToSend[1] = ECB_ENQ;
             dataToSend[2] = mg_u8CommId;
             dataToSend[3] = 0x02;
 
@@ -364,7 +364,7 @@ namespace MARIO_GUI
             Int64 data;
 
             dataToSend[0] = 0x02;
-            dataToSend[1] = 0x05;
+            dataToSend[1] = ECB_ENQ;
             dataToSend[2] = mg_u8CommId;
 
             // Every write type (radFirstWrite_CheckedChanged) takes a number, except "String", whose
@@ -488,7 +488,7 @@ namespace MARIO_GUI
                 data = 0;
                 foreach (string sField in asFields)
                 {
-                    if (asFields.Length != (cmbType.Text == "Date" ? 4 : 3) || !UInt16.TryParse(sField, out u16Field))
+                    if (asFields.Length != (cmbType.Text == "Date" ? FORMAT_LENGTH_DATE : FORMAT_LENGTH_TIME) || !UInt16.TryParse(sField, out u16Field))
                     {
                         mg_MultiCmdStop();
                         System.Windows.Forms.MessageBox.Show((cmbType.Text == "Date") ? " Please input the date like 03/10/4/2018! " : " Please input the time like 08:30:00! ", "Error", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.None, System.Windows.Forms.MessageBoxDefaultButton.Button1);

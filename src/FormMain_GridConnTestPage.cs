@@ -103,7 +103,7 @@ namespace MARIO_GUI
             txtBoxGridConnPageDcCurrRef3Received.Text = Main_ReceivedConfCmdUpdate(e_COMMAND_INDEX_t.DC_PV3_CURR_REF_INDEX);
             txtBoxGridConnPageDcCurrRef4Received.Text = Main_ReceivedConfCmdUpdate(e_COMMAND_INDEX_t.DC_PV4_CURR_REF_INDEX);            
             txtBoxGridConnPageRunStop.Text = Main_ReceivedConfCmdUpdate(e_COMMAND_INDEX_t.DEVICE_RUN_STOP);
-            btnGridConnPageRunStopSet.Text = ((mg_sInverterInfo.u16RunStop == 1) ? STRING_STOP : STRING_RUN);
+            btnGridConnPageRunStopSet.Text = ((mg_sInverterInfo.u16RunStop == DEVICE_RUN) ? STRING_STOP : STRING_RUN);
 
             txtBoxGridConnPagePv1Volt.Text = UIntToStringForDisplay(mg_sMeasValue.u16Pv1Volt,
                 mg_asCommand[(int)e_COMMAND_INDEX_t.DC_PV1_VOLT_INDEX].i32ScaleFactor);

@@ -120,9 +120,9 @@ namespace MARIO_GUI
                 labelOpenLoopTestMonStatus.ForeColor = Color.Green;
 
                 //Open Loop Test Status
-                if (mg_sInverterInfo.i32OpenLoopTestRegister == 6666 ||
-                    mg_sInverterInfo.i32OpenLoopTestRegister == 7777 ||
-                    mg_sInverterInfo.i32OpenLoopTestRegister == 8888)
+                if (mg_sInverterInfo.i32OpenLoopTestRegister == BOOST_OPEN_LOOP_TEST_ENABLE ||
+                    mg_sInverterInfo.i32OpenLoopTestRegister == INV_OPEN_LOOP_TEST_ENABLE ||
+                    mg_sInverterInfo.i32OpenLoopTestRegister == BOOST_INV_OPEN_LOOP_TEST_ENABLE)
                 {
                     labelOpenLoopTestPageInfo.Text = "Open Loop Test is Enabled !";
                     labelOpenLoopTestPageInfo.ForeColor = Color.DarkGreen;

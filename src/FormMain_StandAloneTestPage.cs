@@ -100,7 +100,7 @@ namespace MARIO_GUI
             txtBoxStandAlonePageRunStop1.Text = Main_ReceivedConfCmdUpdate(e_COMMAND_INDEX_t.DEVICE_RUN_STOP);
             // Only a run state of 1 shows Stop. Any other value, including values that have never
             // been read, shows Run.
-            btnStandAlonePageRunStopSet1.Text = ((mg_sInverterInfo.u16RunStop == 1) ? STRING_STOP : STRING_RUN);
+            btnStandAlonePageRunStopSet1.Text = ((mg_sInverterInfo.u16RunStop == DEVICE_RUN) ? STRING_STOP : STRING_RUN);
 
             txtBoxStandAlonePagePv1Volt.Text = UIntToStringForDisplay(mg_sMeasValue.u16Pv1Volt,
                 mg_asCommand[(int)e_COMMAND_INDEX_t.DC_PV1_VOLT_INDEX].i32ScaleFactor);
@@ -123,14 +123,14 @@ namespace MARIO_GUI
                 labelStandAloneTestMonStatus.ForeColor = Color.Green;
 
                 //Standalone Test Status
-                if (mg_sInverterInfo.u16RunStop == 1
-                    && mg_sInverterInfo.u16OperMode == 6)
+                if (mg_sInverterInfo.u16RunStop == DEVICE_RUN
+                    && mg_sInverterInfo.u16OperMode == STAND_ALONE_MODE)
                 {
                     labelStandAlonePageInfo.Text = "Stand Alone Mode is Running.";
                     labelStandAlonePageInfo.ForeColor = Color.Green;
                 }
-                else if(mg_sInverterInfo.u16RunStop == 0
-                    && mg_sInverterInfo.u16OperMode == 6)
+                else if(mg_sInverterInfo.u16RunStop == DEVICE_STOP
+                    && mg_sInverterInfo.u16OperMode == STAND_ALONE_MODE)
                 {
                     labelStandAlonePageInfo.Text = "Stand Alone Mode is Stopped.";
                     labelStandAlonePageInfo.ForeColor = Color.Red;

@@ -395,7 +395,7 @@ namespace MARIO_GUI
                 // register count big-endian, then the CRC.
                 sendData[i++] = mg_u8CommId;
                 /* MODBUS function code: read holding registers */
-                sendData[i++] = 3;
+                sendData[i++] = (byte)MODBUS_FC_READ_HOLD_REGS;
 
                 // The offset and the user address are added in ushort arithmetic. A sum above
                 // 65535 wraps around.
@@ -443,7 +443,7 @@ namespace MARIO_GUI
             {
                 case 0:
                     {
-                        mg_u16SunSpecOffset = 39999;
+                        mg_u16SunSpecOffset = SUNSPEC_BASE_ADDRESS;
                         break;
                     }
                 case 1:
@@ -523,17 +523,17 @@ namespace MARIO_GUI
                     }
                 case 16:
                     {
-                        mg_u16SunSpecOffset = 64256;
+                        mg_u16SunSpecOffset = CURTAILMENT_BASE_ADDRESS;
                         break;
                     }
                 case 17:
                     {
-                        mg_u16SunSpecOffset = 0;
+                        mg_u16SunSpecOffset = VENDOR_BASE_ADDRESS;
                         break;
                     }
                 default:
                     {
-                        mg_u16SunSpecOffset = 39999;
+                        mg_u16SunSpecOffset = SUNSPEC_BASE_ADDRESS;
                         break;
                     }
             }
