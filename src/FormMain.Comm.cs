@@ -240,13 +240,13 @@ namespace MARIO_GUI
             {
                 // The 2-byte form is sign-extended through short. The 3-byte form is not
                 // sign-extended.
-                iRet = (short)((uint)((uint)data[start + 0] << 8)
-                             + ((uint)data[start + 1]));
+                iRet = (short)(((uint)data[start + 0] << 8)
+                             + data[start + 1]);
                 return (iRet);
             }
             else if (maxLen == 1)
             {
-                iRet = (int)(data[start + 0]);
+                iRet = data[start + 0];
                 return (iRet);
             }
             return (iRet);
@@ -254,18 +254,11 @@ namespace MARIO_GUI
 
         private string ByteArrayToAscii(byte[] data, int maxLen, int start)
         {
-            byte buf;
-            byte[] temp = new byte[1];
-            string strTWord;
-
             StringBuilder result = new StringBuilder(data.Length * 3);
 
             for (int i = start; i < start + maxLen; i++)
             {
-                buf = data[i];
-                temp[0] = Convert.ToByte(buf);
-                strTWord = Convert.ToString(Encoding.ASCII.GetString(temp));
-                result.Append(Convert.ToString(strTWord).PadLeft(1, '0').PadRight(1, ' '));
+                result.Append(Encoding.ASCII.GetString(data, i, 1));
             }
 
             return result.ToString();
@@ -273,13 +266,11 @@ namespace MARIO_GUI
 
         private string ByteArrayToString(byte[] data, int maxLen, int start)
         {
-            byte buf;
             StringBuilder result = new StringBuilder(data.Length * 3);
 
             for (int i = start; i < start + maxLen; i++)
             {
-                buf = data[i];
-                result.Append(Convert.ToString(buf, 10).PadLeft(3, '0').PadRight(4, ' '));
+                result.Append(Convert.ToString(data[i], 10).PadLeft(3, '0').PadRight(4, ' '));
             }
 
             return result.ToString();
@@ -510,7 +501,7 @@ namespace MARIO_GUI
 
                 // Bytes 4 and 5 are the connection handle captured during NOTIFY. They stay zero
                 // until a connection has been made.
-                transmitPacket[4] = mg_au8ConnectHandleLow; ;
+                transmitPacket[4] = mg_au8ConnectHandleLow;
                 transmitPacket[5] = mg_au8ConnectHandleHigh;
                 transmitPacket[6] = 0x22;
                 transmitPacket[7] = 0x00;
@@ -663,28 +654,28 @@ namespace MARIO_GUI
                 {
                     case 3:
                         {
-                            dataOut[6] = Convert.ToByte((int)data & 0xFF);
+                            dataOut[6] = Convert.ToByte(data & 0xFF);
                             break;
                         }
                     case 4:
                         {
-                            dataOut[6] = Convert.ToByte((int)(data >> 8) & 0xFF);
-                            dataOut[7] = Convert.ToByte((int)(data) & 0xFF);
+                            dataOut[6] = Convert.ToByte((data >> 8) & 0xFF);
+                            dataOut[7] = Convert.ToByte(data & 0xFF);
                             break;
                         }
                     case 5:
                         {
-                            dataOut[6] = Convert.ToByte((int)(data >> 16) & 0xFF);
-                            dataOut[7] = Convert.ToByte((int)(data >> 8) & 0xFF);
-                            dataOut[8] = Convert.ToByte((int)(data) & 0xFF);
+                            dataOut[6] = Convert.ToByte((data >> 16) & 0xFF);
+                            dataOut[7] = Convert.ToByte((data >> 8) & 0xFF);
+                            dataOut[8] = Convert.ToByte(data & 0xFF);
                             break;
                         }
                     case 6:
                         {
-                            dataOut[6] = Convert.ToByte((int)(data >> 24) & 0xFF);
-                            dataOut[7] = Convert.ToByte((int)(data >> 16) & 0xFF);
-                            dataOut[8] = Convert.ToByte((int)(data >> 8) & 0xFF);
-                            dataOut[9] = Convert.ToByte((int)(data) & 0xFF);
+                            dataOut[6] = Convert.ToByte((data >> 24) & 0xFF);
+                            dataOut[7] = Convert.ToByte((data >> 16) & 0xFF);
+                            dataOut[8] = Convert.ToByte((data >> 8) & 0xFF);
+                            dataOut[9] = Convert.ToByte(data & 0xFF);
                             break;
                         }
                 }
@@ -943,7 +934,7 @@ namespace MARIO_GUI
 
                                 mg_au8SetNotify[4] = mg_au8ConnectHandleLow;
                                 mg_au8SetNotify[5] = mg_au8ConnectHandleHigh;
-                                Comm_WriteDataToPort(true, mg_au8SetNotify, (ushort)mg_au8SetNotify.Count());
+                                Comm_WriteDataToPort(true, mg_au8SetNotify, (ushort)mg_au8SetNotify.Length);
                                 mg_eInitBle = eInitBle_t.SEND_DATA;
                             }
                             else
@@ -1011,7 +1002,7 @@ namespace MARIO_GUI
             {
                 // The CRC runs over everything except the trailing ETX, including the two received
                 // CRC bytes. A zero result means the frame is intact.
-                if (Convert.ToUInt16(CRC_DeltaCRC16(rcvBuffer, comm_i32RxLength - 1)) == 0)
+                if (CRC_DeltaCRC16(rcvBuffer, comm_i32RxLength - 1) == 0)
                 {
                     main_bSendSuccessFlag = true;
 

@@ -97,7 +97,7 @@ namespace MARIO_GUI
 
                     // Below PART2 there is no earlier step to restore, so READ_SIGNATURE_PART1 is
                     // simply sent again.
-                    if ((uint)eFirmwareUpdateStep > (uint)eFirmwareUpdateStep_t.READ_SIGNATURE_PART1)
+                    if (eFirmwareUpdateStep > eFirmwareUpdateStep_t.READ_SIGNATURE_PART1)
                     {
                         eFirmwareUpdateStep = eFirmwareUpdateLastStep;
                     }
@@ -363,7 +363,7 @@ namespace MARIO_GUI
                 // The record-write acknowledge (0x8B) moves on to the next record while data
                 // remains. When the index has reached exactly the image length, the same
                 // acknowledge ends the update.
-                if (mg_u32FirmwareDataIndex < (UInt32)mg_au8ProgramData.Length)
+                if (mg_u32FirmwareDataIndex < mg_au8ProgramData.Length)
                 {
                     if (rcvBuffer[4] == mg_au8BootMcd && rcvBuffer[5] == 0x8B)
                     {

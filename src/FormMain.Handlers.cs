@@ -17,12 +17,12 @@ namespace MARIO_GUI
         /// </summary>
         private void mg_CheckMcu()
         {
-            if ((int)this.mg_u16McuIndex < this.FirmwareUpdate.dgvFileLoad.RowCount)
+            if (this.mg_u16McuIndex < this.FirmwareUpdate.dgvFileLoad.RowCount)
             {
                 // Column 1 holds the file type, which picks both the reader and the boot command.
                 // Column 5 holds the path given to the reader.
-                string fileType = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[1, (int)mg_u16McuIndex].Value);
-                string text = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[5, (int)mg_u16McuIndex].Value);
+                string fileType = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[1, mg_u16McuIndex].Value);
+                string text = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[5, mg_u16McuIndex].Value);
                 // While a transfer is running, nothing is reloaded. A BIN row only sets the BIN
                 // flag again.
                 if (!this.mg_bProgramIsGoing)
@@ -40,17 +40,17 @@ namespace MARIO_GUI
                     this.mg_bProgramEnable = true;
                     // Moves the grid highlight from the previous row to this one. Row 0 has no
                     // previous row.
-                    if ((int)this.mg_u16McuIndex > 0)
+                    if (this.mg_u16McuIndex > 0)
                     {
-                        this.FirmwareUpdate.dgvFileLoad.Rows[(int)this.mg_u16McuIndex - 1].Selected = false;
-                        this.FirmwareUpdate.dgvFileLoad.Rows[(int)this.mg_u16McuIndex].Selected = true;
+                        this.FirmwareUpdate.dgvFileLoad.Rows[this.mg_u16McuIndex - 1].Selected = false;
+                        this.FirmwareUpdate.dgvFileLoad.Rows[this.mg_u16McuIndex].Selected = true;
                     }
                     this.FirmwareUpdate.barProgress.Value = 0;
                     this.FirmwareUpdate.Percent.Text = "0%";
                     // Every type starts at READ_SIGNATURE_PART1 except ATS, which overrides this
                     // in its case below.
-                    this.eFirmwareUpdateStep = FormMain.eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
-                    this.mg_ProgramStatus = FormMain.mg_sProgramStatus.sendUpdateRequest;
+                    this.eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
+                    this.mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
                     this.FirmwareUpdate.btnProgram.Enabled = false;
                     this.FirmwareUpdate.btnCycleProgram.Enabled = false;
                     this.FirmwareUpdate.bClosed = false;
@@ -59,61 +59,61 @@ namespace MARIO_GUI
                     this.tmrPeriod.Enabled = true;
                     this.tmrPeriod.Interval = 1;
                     this.main_bSendSuccessFlag = false;
-                    this.FirmwareUpdate.dgvFileLoad.Rows[(int)this.mg_u16McuIndex].Cells[3].Value = (object)"*";
-                    this.FirmwareUpdate.dgvFileLoad.Rows[(int)this.mg_u16McuIndex].Cells[4].Value = (object)"Downloading";
+                    this.FirmwareUpdate.dgvFileLoad.Rows[this.mg_u16McuIndex].Cells[3].Value = "*";
+                    this.FirmwareUpdate.dgvFileLoad.Rows[this.mg_u16McuIndex].Cells[4].Value = "Downloading";
                     // Each type has its own boot command byte and copies its own data buffer. A
                     // type not listed here leaves the previous command and data in place.
                     switch (fileType)
                     {
                         case "SYS":
-                            this.mg_au8BootMcd = (byte)120;
+                            this.mg_au8BootMcd = 120;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8SysData.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8SysData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8SysData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "DC":
-                            this.mg_au8BootMcd = (byte)121;
+                            this.mg_au8BootMcd = 121;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8DcData.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8DcData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8DcData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "ENS":
-                            this.mg_au8BootMcd = (byte)123;
+                            this.mg_au8BootMcd = 123;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8EnsData.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8EnsData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8EnsData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "AFCI":
-                            this.mg_au8BootMcd = (byte)124;
+                            this.mg_au8BootMcd = 124;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AfciData.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8AfciData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8AfciData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "IMAGE":
-                            this.mg_au8BootMcd = (byte)129;
+                            this.mg_au8BootMcd = 129;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AcData.Length];
                             // The IMAGE type copies from au8AcData, while AC copies from
                             // au8Ac1Data.
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8AcData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8AcData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "AC":
-                            this.mg_au8BootMcd = (byte)122;
+                            this.mg_au8BootMcd = 122;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8Ac1Data.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8Ac1Data, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8Ac1Data, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "ATS":
-                            this.mg_au8BootMcd = (byte)125;
+                            this.mg_au8BootMcd = 125;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AtsData.Length];
-                            System.Array.Copy((System.Array)this.FirmwareUpdate.au8AtsData, (System.Array)this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
+                            System.Array.Copy(this.FirmwareUpdate.au8AtsData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             // Both the current and last steps are set to READ_START_BOOT, so ATS
                             // skips the signature steps. It also sends no start frame below.
-                            this.eFirmwareUpdateLastStep = FormMain.eFirmwareUpdateStep_t.READ_START_BOOT;
-                            this.eFirmwareUpdateStep = FormMain.eFirmwareUpdateStep_t.READ_START_BOOT;
+                            this.eFirmwareUpdateLastStep = eFirmwareUpdateStep_t.READ_START_BOOT;
+                            this.eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_START_BOOT;
                             break;
                     }
                     if (fileType == "BIN")
                     {
                         this.mg_bBinProgram = true;
                         this.mg_bProgram = true;
-                        this.mg_u32PacketNumber = 0U;
+                        this.mg_u32PacketNumber = 0;
                         this.mg_bProgramIsGoing = true;
-                        this.mg_u16ProgramTimeOutCnt = (ushort)0;
+                        this.mg_u16ProgramTimeOutCnt = 0;
                         // BIN transfers count packets and are started by a Modbus-CRC frame. The
                         // other types use a byte index into mg_au8ProgramData instead.
                         this.StartBinProgramUpdate();
@@ -126,8 +126,8 @@ namespace MARIO_GUI
                         }
                         this.mg_bBinProgram = false;
                         this.mg_bProgram = true;
-                        this.mg_u32FirmwareDataIndex = 0U;
-                        this.mg_u32FirmwareDataLastIndex = 0U;
+                        this.mg_u32FirmwareDataIndex = 0;
+                        this.mg_u32FirmwareDataLastIndex = 0;
                         this.mg_bProgramIsGoing = true;
                         // For non-BIN types the progress bar counts bytes, so its maximum is the
                         // image length.
@@ -145,7 +145,7 @@ namespace MARIO_GUI
             {
                 if (this.FirmwareUpdate.btnCycleProgram.Text == "CycleProgress")
                 {
-                    this.mg_u16McuIndex = (ushort)0;
+                    this.mg_u16McuIndex = 0;
                     ++this.u32CycleNum;
                 }
                 else
@@ -157,94 +157,94 @@ namespace MARIO_GUI
         {
             // Builds a framed request: 0x02, 0x05, id, payload length 2, boot command, 6, CRC16
             // low then high, 0x03.
-            byte[] numArray = new byte[byte.MaxValue];
-            numArray[0] = (byte)2;
-            numArray[1] = ECB_ENQ;
-            numArray[2] = this.mg_u8CommId;
-            numArray[3] = (byte)2;
-            numArray[4] = this.mg_au8BootMcd;
-            numArray[5] = (byte)6;
+            byte[] SendData = new byte[byte.MaxValue];
+            SendData[0] = 2;
+            SendData[1] = ECB_ENQ;
+            SendData[2] = this.mg_u8CommId;
+            SendData[3] = 2;
+            SendData[4] = this.mg_au8BootMcd;
+            SendData[5] = 6;
             // The CRC covers indices 0 to 5, which is payload length plus 4 = 6 bytes. It is
             // computed twice, once for each byte.
-            numArray[6] = System.Convert.ToByte((int)this.CRC_DeltaCRC16(numArray, (int)numArray[3] + 4) & (int)byte.MaxValue);
-            numArray[7] = System.Convert.ToByte((int)this.CRC_DeltaCRC16(numArray, (int)numArray[3] + 4) >> 8 & (int)byte.MaxValue);
-            numArray[8] = (byte)3;
+            SendData[6] = System.Convert.ToByte(this.CRC_DeltaCRC16(SendData, SendData[3] + 4) & byte.MaxValue);
+            SendData[7] = System.Convert.ToByte(this.CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8 & byte.MaxValue);
+            SendData[8] = 3;
             // Frame length = 6 + 2 - 1 + 2 = 9 bytes, which is indices 0 through 8, ending with
             // the 0x03 at index 8.
-            ushort length = (ushort)((int)(6 + (int)numArray[3]) - 1 + 2);
-            this.PrepareSendData(true, numArray, length);
+            ushort length = (ushort)(6 + SendData[3] - 1 + 2);
+            this.PrepareSendData(true, SendData, length);
         }
 
         private void StartBinProgramUpdate()
         {
             // Builds an 11-byte frame: id, function 66, sub 6, a size class byte, 0, 2, a 24-bit
             // big-endian length, then a Modbus CRC with the low byte first.
-            byte[] buffer = new byte[byte.MaxValue];
+            byte[] SendData = new byte[byte.MaxValue];
             byte length = 0;
-            buffer[0] = this.mg_u8CommId;
-            buffer[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
-            buffer[2] = (byte)6;
+            SendData[0] = this.mg_u8CommId;
+            SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
+            SendData[2] = 6;
             this.mg_u32BlockDataLength = this.FirmwareUpdate.mg_u32BinDataLength;
             // An image length of 65534 gets class 205, and the listed larger sizes get 254. Any
             // other length leaves index 3 at 0, because the array is newly allocated.
-            if (this.mg_u32BlockDataLength == 65534U)
+            if (this.mg_u32BlockDataLength == 65534)
             {
-                buffer[3] = (byte)205;
+                SendData[3] = 205;
             }
             else
             {
-                if (this.mg_u32BlockDataLength == 1015808U || mg_u32BlockDataLength == IMAGE_SIZE_RESU10H_BMS || mg_u32BlockDataLength == 491520U ||
-                    this.mg_u32BlockDataLength == 524288U || mg_u32BlockDataLength == 557056U || mg_u32BlockDataLength == 589824U ||
-                    this.mg_u32BlockDataLength == 655360U || mg_u32BlockDataLength == 720896U || mg_u32BlockDataLength == 786432U ||
-                    this.mg_u32BlockDataLength == 851968U || mg_u32BlockDataLength == 917504U || mg_u32BlockDataLength == 983040U ||
+                if (this.mg_u32BlockDataLength == 1015808 || mg_u32BlockDataLength == IMAGE_SIZE_RESU10H_BMS || mg_u32BlockDataLength == 491520 ||
+                    this.mg_u32BlockDataLength == 524288 || mg_u32BlockDataLength == 557056 || mg_u32BlockDataLength == 589824 ||
+                    this.mg_u32BlockDataLength == 655360 || mg_u32BlockDataLength == 720896 || mg_u32BlockDataLength == 786432 ||
+                    this.mg_u32BlockDataLength == 851968 || mg_u32BlockDataLength == 917504 || mg_u32BlockDataLength == 983040 ||
                     this.mg_u32BlockDataLength == IMAGE_SIZE_RESU10H_D2D || mg_u32BlockDataLength == IMAGE_SIZE_RESU10H_BMS)
                 {
-                    buffer[3] = (byte)254;
+                    SendData[3] = 254;
                 }
             }
-            buffer[4] = (byte)0;
-            buffer[5] = (byte)2;
+            SendData[4] = 0;
+            SendData[5] = 2;
             // Only the low 24 bits of the length are sent. For example, 524288 = 0x080000 is sent
             // as 08 00 00.
-            buffer[6] = (byte)(this.mg_u32BlockDataLength >> 16);
-            buffer[7] = (byte)(this.mg_u32BlockDataLength >> 8);
-            buffer[8] = (byte)this.mg_u32BlockDataLength;
+            SendData[6] = (byte)(this.mg_u32BlockDataLength >> 16);
+            SendData[7] = (byte)(this.mg_u32BlockDataLength >> 8);
+            SendData[8] = (byte)this.mg_u32BlockDataLength;
             // The CRC covers indices 0 to 8. For example, a CRC of 0x1234 is stored as 0x34 at
             // index 9 and 0x12 at index 10.
-            ushort num2 = this.CRC_GenerateModbusCRC(buffer, 0, 9);
-            buffer[9] = (byte)num2;
-            buffer[10] = (byte)((uint)num2 >> 8);
+            ushort u16Crc = this.CRC_GenerateModbusCRC(SendData, 0, 9);
+            SendData[9] = (byte)u16Crc;
+            SendData[10] = (byte)(u16Crc >> 8);
             length = 11;
-            this.PrepareSendData(true, buffer, (ushort)length);
+            this.PrepareSendData(true, SendData, length);
         }
 
         private void mg_ReadEnergy()
         {
             // Uses the same 9-byte frame layout as StartProgramUpdate, with command 25 and
             // argument 1 in place of the boot command and 6.
-            byte[] numArray = new byte[byte.MaxValue];
-            numArray[0] = (byte)2;
-            numArray[1] = ECB_ENQ;
-            numArray[2] = this.mg_u8CommId;
-            numArray[3] = (byte)2;
-            numArray[4] = (byte)25;
-            numArray[5] = (byte)1;
-            numArray[6] = System.Convert.ToByte((int)this.CRC_DeltaCRC16(numArray, (int)numArray[3] + 4) & (int)byte.MaxValue);
-            numArray[7] = System.Convert.ToByte((int)this.CRC_DeltaCRC16(numArray, (int)numArray[3] + 4) >> 8 & (int)byte.MaxValue);
-            numArray[8] = (byte)3;
+            byte[] SendData = new byte[byte.MaxValue];
+            SendData[0] = 2;
+            SendData[1] = ECB_ENQ;
+            SendData[2] = this.mg_u8CommId;
+            SendData[3] = 2;
+            SendData[4] = 25;
+            SendData[5] = 1;
+            SendData[6] = System.Convert.ToByte(this.CRC_DeltaCRC16(SendData, SendData[3] + 4) & byte.MaxValue);
+            SendData[7] = System.Convert.ToByte(this.CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8 & byte.MaxValue);
+            SendData[8] = 3;
             ushort length = 9;
-            this.PrepareSendData(true, numArray, length);
+            this.PrepareSendData(true, SendData, length);
         }
 
         private void mg_vDebugPageProcess()
         {
             // The communication timeout counter is cleared so that selecting the page does not
             // trip a pending timeout.
-            this.comm_u32TimeoutCnt = 0U;
+            this.comm_u32TimeoutCnt = 0;
             this.mg_vDebugAccessProcess();
             if (this.debug_bAccessLevelDispEna)
             {
-                this.LogMain("Current Access Level = " + (object)this.cmd_u8AccessLevel);
+                this.LogMain("Current Access Level = " + this.cmd_u8AccessLevel);
             }
             else
             {
@@ -276,7 +276,7 @@ namespace MARIO_GUI
             this.Init_vInit();
             // The terminate frame is sent before the connect frame, so any earlier link is dropped
             // first.
-            this.Comm_WriteDataToPort(true, this.mg_au8TerminGAP, (ushort)Enumerable.Count<byte>((IEnumerable<byte>)this.mg_au8TerminGAP));
+            this.Comm_WriteDataToPort(true, this.mg_au8TerminGAP, (ushort)this.mg_au8TerminGAP.Length);
             // The third field must hold at least 12 hex characters. Each substring throws
             // otherwise, and so does each conversion if a pair is not hex.
             string str = this.cmbBLEDevice.Text.Split(':')[2];
@@ -288,9 +288,9 @@ namespace MARIO_GUI
             this.mg_au8Connect[12] = System.Convert.ToByte(str.Substring(4, 2), 16);
             this.mg_au8Connect[13] = System.Convert.ToByte(str.Substring(2, 2), 16);
             this.mg_au8Connect[14] = System.Convert.ToByte(str.Substring(0, 2), 16);
-            this.Comm_WriteDataToPort(true, this.mg_au8Connect, (ushort)Enumerable.Count<byte>((IEnumerable<byte>)this.mg_au8Connect));
+            this.Comm_WriteDataToPort(true, this.mg_au8Connect, (ushort)this.mg_au8Connect.Length);
             // After the connect frame, the Bluetooth setup moves on to the NOTIFY step.
-            this.mg_eInitBle = FormMain.eInitBle_t.NOTIFY;
+            this.mg_eInitBle = eInitBle_t.NOTIFY;
         }
 
         /// <summary>
@@ -306,12 +306,12 @@ namespace MARIO_GUI
                     this.labelItemSel.Text = "Operation mode:";
                     this.comboBoxItemSel.Text = "Stand alone mode";
                     this.comboBoxItemSel.Items.Clear();
-                    this.comboBoxItemSel.Items.Add((object)"AC current mode");
-                    this.comboBoxItemSel.Items.Add((object)"Bulk voltage mode");
-                    this.comboBoxItemSel.Items.Add((object)"DC current mode");
-                    this.comboBoxItemSel.Items.Add((object)"DC voltage mode");
-                    this.comboBoxItemSel.Items.Add((object)"MPPT mode");
-                    this.comboBoxItemSel.Items.Add((object)"Stand alone mode");
+                    this.comboBoxItemSel.Items.Add("AC current mode");
+                    this.comboBoxItemSel.Items.Add("Bulk voltage mode");
+                    this.comboBoxItemSel.Items.Add("DC current mode");
+                    this.comboBoxItemSel.Items.Add("DC voltage mode");
+                    this.comboBoxItemSel.Items.Add("MPPT mode");
+                    this.comboBoxItemSel.Items.Add("Stand alone mode");
                     this.groupBoxParaSet.Visible = true;
                     break;
                 case "Grid selection":
@@ -319,9 +319,9 @@ namespace MARIO_GUI
                     this.labelItemSel.Text = "Grid type:";
                     this.comboBoxItemSel.Text = "240V / 60Hz";
                     this.comboBoxItemSel.Items.Clear();
-                    this.comboBoxItemSel.Items.Add((object)"208V / 60Hz");
-                    this.comboBoxItemSel.Items.Add((object)"240V / 60Hz");
-                    this.comboBoxItemSel.Items.Add((object)"220V / 50Hz");
+                    this.comboBoxItemSel.Items.Add("208V / 60Hz");
+                    this.comboBoxItemSel.Items.Add("240V / 60Hz");
+                    this.comboBoxItemSel.Items.Add("220V / 50Hz");
                     this.groupBoxParaSet.Visible = false;
                     break;
                 case "AFCI setting":
@@ -329,8 +329,8 @@ namespace MARIO_GUI
                     this.labelItemSel.Text = "AFCI control:";
                     this.comboBoxItemSel.Text = "Enable";
                     this.comboBoxItemSel.Items.Clear();
-                    this.comboBoxItemSel.Items.Add((object)"Enable");
-                    this.comboBoxItemSel.Items.Add((object)"Disable");
+                    this.comboBoxItemSel.Items.Add("Enable");
+                    this.comboBoxItemSel.Items.Add("Disable");
                     this.groupBoxParaSet.Visible = true;
                     break;
                 case "Islanding setting":
@@ -338,8 +338,8 @@ namespace MARIO_GUI
                     this.labelItemSel.Text = "Islanding control:";
                     this.comboBoxItemSel.Text = "Enable";
                     this.comboBoxItemSel.Items.Clear();
-                    this.comboBoxItemSel.Items.Add((object)"Enable");
-                    this.comboBoxItemSel.Items.Add((object)"Disable");
+                    this.comboBoxItemSel.Items.Add("Enable");
+                    this.comboBoxItemSel.Items.Add("Disable");
                     this.groupBoxParaSet.Visible = false;
                     break;
                 case "Time setting":
@@ -347,8 +347,8 @@ namespace MARIO_GUI
                     this.labelItemSel.Text = "Sync. with PC:";
                     this.comboBoxItemSel.Text = "Time";
                     this.comboBoxItemSel.Items.Clear();
-                    this.comboBoxItemSel.Items.Add((object)"Date");
-                    this.comboBoxItemSel.Items.Add((object)"Time");
+                    this.comboBoxItemSel.Items.Add("Date");
+                    this.comboBoxItemSel.Items.Add("Time");
                     this.groupBoxParaSet.Visible = false;
                     break;
                 default:
@@ -375,25 +375,25 @@ namespace MARIO_GUI
             }
             else if (!(this.comboBoxItemSel.Text == "Stand alone mode") && (this.comboBoxItemSel.Text == "DC current mode"))
             {
-                this.comboBoxParaSet.Items.Add((object)"PV1 current");
-                this.comboBoxParaSet.Items.Add((object)"PV2 current");
-                this.comboBoxParaSet.Items.Add((object)"PV3 current");
-                this.comboBoxParaSet.Items.Add((object)"PV4 current");
+                this.comboBoxParaSet.Items.Add("PV1 current");
+                this.comboBoxParaSet.Items.Add("PV2 current");
+                this.comboBoxParaSet.Items.Add("PV3 current");
+                this.comboBoxParaSet.Items.Add("PV4 current");
                 this.comboBoxParaSet.Text = "PV1 current";
                 this.labelParaSetUnit.Text = "A";
             }
             else if (this.comboBoxItemSel.Text == "DC voltage mode")
             {
-                this.comboBoxParaSet.Items.Add((object)"PV1 voltage");
-                this.comboBoxParaSet.Items.Add((object)"PV2 voltage");
-                this.comboBoxParaSet.Items.Add((object)"PV3 voltage");
-                this.comboBoxParaSet.Items.Add((object)"PV4 voltage");
+                this.comboBoxParaSet.Items.Add("PV1 voltage");
+                this.comboBoxParaSet.Items.Add("PV2 voltage");
+                this.comboBoxParaSet.Items.Add("PV3 voltage");
+                this.comboBoxParaSet.Items.Add("PV4 voltage");
                 this.comboBoxParaSet.Text = "PV1 voltage";
                 this.labelParaSetUnit.Text = "V";
             }
             else if (this.comboBoxItemSel.Text == "AC current mode")
             {
-                this.comboBoxParaSet.Items.Add((object)"AC current");
+                this.comboBoxParaSet.Items.Add("AC current");
                 this.comboBoxParaSet.Text = "AC current";
                 this.labelParaSetUnit.Text = "A";
             }
@@ -413,21 +413,21 @@ namespace MARIO_GUI
             if (this.comport.IsOpen)
                 this.comport.DiscardInBuffer();
             else
-                MessageBox.Show((IWin32Window)this, "Com port is unavailable, please open it first.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-            this.main_u8CurrentIndex = (byte)0;
+                MessageBox.Show(this, "Com port is unavailable, please open it first.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            this.main_u8CurrentIndex = 0;
             this.main_bSendSuccessFlag = false;
-            this.main_u8TotalConfIndexNum = (byte)0;
+            this.main_u8TotalConfIndexNum = 0;
             this.main_bPageUpdateCycleFlag = false;
             this.main_bButtonClickedFlag = false;
             this.main_i32UpdateCycleCnt = 0;
-            this.main_u32LoopCnt = 0U;
+            this.main_u32LoopCnt = 0;
             // No configuration index is pending.
             this.main_u8CurrentConfIndex = LENGTH_OF_COMMAND_LIST;
-            this.main_u8CurrentUpdateListIndex = (byte)0;
-            this.main_eAccessType = FormMain.AccessType.READ;
+            this.main_u8CurrentUpdateListIndex = 0;
+            this.main_eAccessType = AccessType.READ;
             this.main_i32ConfTryCounter = 0;
             // The switch group is disabled only on the Modbus tool page.
-            if ((object)this.tabControl1.SelectedTab != (object)this.tabPageModbusTool)
+            if (this.tabControl1.SelectedTab != this.tabPageModbusTool)
             {
                 this.grpSwitch.Enabled = true;
             }
@@ -485,12 +485,12 @@ namespace MARIO_GUI
             {
                 // SendCmd holds the numbers of the enabled command slots, from 1 to 3. Unchecking
                 // a box removes its slot number.
-                this.SendCmd.Add((object)1);
+                this.SendCmd.Add(1);
                 this.grpBoxFirstCmd.Enabled = true;
             }
             else
             {
-                this.SendCmd.Remove((object)1);
+                this.SendCmd.Remove(1);
                 this.grpBoxFirstCmd.Enabled = false;
             }
         }
@@ -499,12 +499,12 @@ namespace MARIO_GUI
         {
             if (this.chbSecEn.Checked)
             {
-                this.SendCmd.Add((object)2);
+                this.SendCmd.Add(2);
                 this.grpBoxSecCmd.Enabled = true;
             }
             else
             {
-                this.SendCmd.Remove((object)2);
+                this.SendCmd.Remove(2);
                 this.grpBoxSecCmd.Enabled = false;
             }
         }
@@ -513,12 +513,12 @@ namespace MARIO_GUI
         {
             if (this.chbThirdEn.Checked)
             {
-                this.SendCmd.Add((object)3);
+                this.SendCmd.Add(3);
                 this.grpBoxThirdCmd.Enabled = true;
             }
             else
             {
-                this.SendCmd.Remove((object)3);
+                this.SendCmd.Remove(3);
                 this.grpBoxThirdCmd.Enabled = false;
             }
         }
@@ -529,10 +529,10 @@ namespace MARIO_GUI
         private void radFirstRead_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbFirstType.Items.Clear();
-            this.cmbFirstType.Items.Add((object)"COMB");
-            this.cmbFirstType.Items.Add((object)"HEX");
-            this.cmbFirstType.Items.Add((object)"DEC");
-            this.cmbFirstType.Items.Add((object)"STRING");
+            this.cmbFirstType.Items.Add("COMB");
+            this.cmbFirstType.Items.Add("HEX");
+            this.cmbFirstType.Items.Add("DEC");
+            this.cmbFirstType.Items.Add("STRING");
             this.cmbFirstType.Text = "COMB";
             this.cmbFirstType.Enabled = true;
             this.txbFirstData.Enabled = false;
@@ -545,15 +545,15 @@ namespace MARIO_GUI
         private void radFirstWrite_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbFirstType.Items.Clear();
-            this.cmbFirstType.Items.Add((object)"UByte");
-            this.cmbFirstType.Items.Add((object)"IByte");
-            this.cmbFirstType.Items.Add((object)"UInt");
-            this.cmbFirstType.Items.Add((object)"Int");
-            this.cmbFirstType.Items.Add((object)"3Bytes");
-            this.cmbFirstType.Items.Add((object)"Long");
-            this.cmbFirstType.Items.Add((object)"String");
-            this.cmbFirstType.Items.Add((object)"Date");
-            this.cmbFirstType.Items.Add((object)"Time");
+            this.cmbFirstType.Items.Add("UByte");
+            this.cmbFirstType.Items.Add("IByte");
+            this.cmbFirstType.Items.Add("UInt");
+            this.cmbFirstType.Items.Add("Int");
+            this.cmbFirstType.Items.Add("3Bytes");
+            this.cmbFirstType.Items.Add("Long");
+            this.cmbFirstType.Items.Add("String");
+            this.cmbFirstType.Items.Add("Date");
+            this.cmbFirstType.Items.Add("Time");
             this.cmbFirstType.Text = "UByte";
             this.cmbFirstType.Enabled = true;
             this.txbFirstData.Enabled = true;
@@ -563,10 +563,10 @@ namespace MARIO_GUI
         private void radSecRead_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbSecType.Items.Clear();
-            this.cmbSecType.Items.Add((object)"COMB");
-            this.cmbSecType.Items.Add((object)"HEX");
-            this.cmbSecType.Items.Add((object)"DEC");
-            this.cmbSecType.Items.Add((object)"STRING");
+            this.cmbSecType.Items.Add("COMB");
+            this.cmbSecType.Items.Add("HEX");
+            this.cmbSecType.Items.Add("DEC");
+            this.cmbSecType.Items.Add("STRING");
             this.cmbSecType.Text = "COMB";
             this.cmbSecType.Enabled = true;
             this.txbSecData.Enabled = false;
@@ -579,13 +579,13 @@ namespace MARIO_GUI
         private void radSecWrite_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbSecType.Items.Clear();
-            this.cmbSecType.Items.Add((object)"UByte");
-            this.cmbSecType.Items.Add((object)"IByte");
-            this.cmbSecType.Items.Add((object)"UInt");
-            this.cmbSecType.Items.Add((object)"Int");
-            this.cmbSecType.Items.Add((object)"3Bytes");
-            this.cmbSecType.Items.Add((object)"Long");
-            this.cmbSecType.Items.Add((object)"String");
+            this.cmbSecType.Items.Add("UByte");
+            this.cmbSecType.Items.Add("IByte");
+            this.cmbSecType.Items.Add("UInt");
+            this.cmbSecType.Items.Add("Int");
+            this.cmbSecType.Items.Add("3Bytes");
+            this.cmbSecType.Items.Add("Long");
+            this.cmbSecType.Items.Add("String");
             this.cmbSecType.Text = "UByte";
             this.cmbSecType.Enabled = true;
             this.txbSecData.Enabled = true;
@@ -595,10 +595,10 @@ namespace MARIO_GUI
         private void radThirdRead_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbThirdType.Items.Clear();
-            this.cmbThirdType.Items.Add((object)"COMB");
-            this.cmbThirdType.Items.Add((object)"HEX");
-            this.cmbThirdType.Items.Add((object)"DEC");
-            this.cmbThirdType.Items.Add((object)"STRING");
+            this.cmbThirdType.Items.Add("COMB");
+            this.cmbThirdType.Items.Add("HEX");
+            this.cmbThirdType.Items.Add("DEC");
+            this.cmbThirdType.Items.Add("STRING");
             this.cmbThirdType.Text = "COMB";
             this.cmbThirdType.Enabled = true;
             this.txbThirdData.Enabled = false;
@@ -607,13 +607,13 @@ namespace MARIO_GUI
         private void radThirdWrite_CheckedChanged(object sender, EventArgs e)
         {
             this.cmbThirdType.Items.Clear();
-            this.cmbThirdType.Items.Add((object)"UByte");
-            this.cmbThirdType.Items.Add((object)"IByte");
-            this.cmbThirdType.Items.Add((object)"UInt");
-            this.cmbThirdType.Items.Add((object)"Int");
-            this.cmbThirdType.Items.Add((object)"3Bytes");
-            this.cmbThirdType.Items.Add((object)"Long");
-            this.cmbThirdType.Items.Add((object)"String");
+            this.cmbThirdType.Items.Add("UByte");
+            this.cmbThirdType.Items.Add("IByte");
+            this.cmbThirdType.Items.Add("UInt");
+            this.cmbThirdType.Items.Add("Int");
+            this.cmbThirdType.Items.Add("3Bytes");
+            this.cmbThirdType.Items.Add("Long");
+            this.cmbThirdType.Items.Add("String");
             this.cmbThirdType.Text = "UByte";
             this.cmbThirdType.Enabled = true;
             this.txbThirdData.Enabled = true;
@@ -632,8 +632,8 @@ namespace MARIO_GUI
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string str = " Version:" + MG_VERSION + "\n Release Level: " + MG_RELEASE_LEVEL + "\n Based on Microsoft Visual Studio 2010 \n Reserved by Northwind Labs";
-            int num = (int)MessageBox.Show((IWin32Window)this, str, "About MARIO_GUI", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(this, " Version:" + MG_VERSION + "\n Release Level: " + MG_RELEASE_LEVEL + "\n Based on Microsoft Visual Studio 2010 \n Reserved by Northwind Labs",
+                            "About MARIO_GUI", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
         private void chbScanBarcode_CheckedChanged(object sender, EventArgs e)
@@ -715,23 +715,23 @@ namespace MARIO_GUI
             // Character 37 must be a digit, or the conversion throws. A type value of 5 is stored
             // as 21.
             this.mg_sCmdFromComm.u16InvType = System.Convert.ToUInt16(this.txtBoxScanBarcode.Text.Substring(37, 1));
-            if (this.mg_sCmdFromComm.u16InvType == (ushort)5)
-                this.mg_sCmdFromComm.u16InvType = (ushort)21;
+            if (this.mg_sCmdFromComm.u16InvType == 5)
+                this.mg_sCmdFromComm.u16InvType = 21;
             // A leading "R" at position 36 selects the 0/9 and 0/11 command pair. Any other
             // character selects the 110/6 and 110/7 pair.
             if (this.txtBoxScanBarcode.Text.Substring(36, 1) == "R")
             {
-                this.mg_asCommand[0].u8Cmd = (byte)0;
-                this.mg_asCommand[0].u8SubCmd = (byte)9;
-                this.mg_asCommand[1].u8Cmd = (byte)0;
-                this.mg_asCommand[1].u8SubCmd = (byte)11;
+                this.mg_asCommand[0].u8Cmd = 0;
+                this.mg_asCommand[0].u8SubCmd = 9;
+                this.mg_asCommand[1].u8Cmd = 0;
+                this.mg_asCommand[1].u8SubCmd = 11;
             }
             else
             {
-                this.mg_asCommand[0].u8Cmd = (byte)110;
-                this.mg_asCommand[0].u8SubCmd = (byte)6;
-                this.mg_asCommand[1].u8Cmd = (byte)110;
-                this.mg_asCommand[1].u8SubCmd = (byte)7;
+                this.mg_asCommand[0].u8Cmd = 110;
+                this.mg_asCommand[0].u8SubCmd = 6;
+                this.mg_asCommand[1].u8Cmd = 110;
+                this.mg_asCommand[1].u8SubCmd = 7;
             }
         }
 
@@ -743,13 +743,13 @@ namespace MARIO_GUI
         {
             if (this.cmbFirstType.Text == "Date")
             {
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
             }
             else
             {
                 if (!(this.cmbFirstType.Text == "Time"))
                     return;
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
             }
         }
 
@@ -757,13 +757,13 @@ namespace MARIO_GUI
         {
             if (this.cmbFirstType.Text == "Date")
             {
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
             }
             else
             {
                 if (!(this.cmbFirstType.Text == "Time"))
                     return;
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
             }
         }
 
@@ -771,13 +771,13 @@ namespace MARIO_GUI
         {
             if (this.cmbFirstType.Text == "Date")
             {
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Day of Week/Day/Month/Year, Example: 03/10/4/2018");
             }
             else
             {
                 if (!(this.cmbFirstType.Text == "Time"))
                     return;
-                this.toolTip1.SetToolTip((Control)this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
+                this.toolTip1.SetToolTip(this.cmbFirstType, "Hour:Minute:Seconds, Example: 08:30:00");
             }
         }
 

@@ -86,7 +86,6 @@ namespace MARIO_GUI
             string desFilename = "";
             string version ="";
             string[] sourcePath = Application.ExecutablePath.Split('\\');
-            string finename = sourcePath[sourcePath.Length - 1];
             string[] v1 = sourcePath[sourcePath.Length - 1].Split('_');
             mg_sVersion = v1[v1.Length - 1];
 

@@ -218,7 +218,7 @@ namespace MARIO_GUI
                         mg_sInverterInfo.u16RunStop = (ushort)i32Value;
                         break;
                     case e_COMMAND_INDEX_t.OPEN_LOOP_TEST_INDEX:
-                        mg_sInverterInfo.i32OpenLoopTestRegister = (int)i32Value;
+                        mg_sInverterInfo.i32OpenLoopTestRegister = i32Value;
                         break;
                     case e_COMMAND_INDEX_t.AC_VOLTAGE_REF_INDEX:
                         mg_sInverterInfo.u16AcVoltRef = (ushort)i32Value;

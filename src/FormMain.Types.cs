@@ -32,21 +32,21 @@ namespace MARIO_GUI
         {
             public byte u8Cmd;
             public byte u8SubCmd;
-            public FormMain.e_FORMAT_t eFormat;
+            public e_FORMAT_t eFormat;
             public int i32WriteValue;
             public int i32ScaleFactor;
             public int i32ReceivedValue;
             public int i32ThresholdValue;
             public string sLed;
-            public FormMain.e_bool_t LedEn;
-            public FormMain.e_COMMAND_INDEX_t eIndex;
+            public e_bool_t LedEn;
+            public e_COMMAND_INDEX_t eIndex;
 
             /// <summary>
             /// The arguments are copied into the fields in the same order as the parameters, so a
             /// table entry lists cmd, subcmd, format, write value, scale, received value,
             /// threshold, LED, LED enable and index.
             /// </summary>
-            public MG_S_COMMANDS_t(byte u8Cmd, byte u8SubCmd, FormMain.e_FORMAT_t eFormat, int i32WriteVlaue, int i32ScaleFactor, int i32ReceivedValue, int i32ThresholdValue, string sLed, FormMain.e_bool_t LedEn, FormMain.e_COMMAND_INDEX_t eIndex)
+            public MG_S_COMMANDS_t(byte u8Cmd, byte u8SubCmd, e_FORMAT_t eFormat, int i32WriteVlaue, int i32ScaleFactor, int i32ReceivedValue, int i32ThresholdValue, string sLed, e_bool_t LedEn, e_COMMAND_INDEX_t eIndex)
             {
                 this.u8Cmd = u8Cmd;
                 this.u8SubCmd = u8SubCmd;

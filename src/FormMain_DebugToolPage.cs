@@ -369,7 +369,7 @@ namespace MARIO_GUI
 
             // Every write type (radFirstWrite_CheckedChanged) takes a number, except "String", whose
             // text is sent as it is, and "Date" and "Time", whose fields are packed below.
-            if (cmbType.Text.ToString()!="String" && cmbType.Text != "Date" && cmbType.Text != "Time")
+            if (cmbType.Text != "String" && cmbType.Text != "Date" && cmbType.Text != "Time")
             {
                 if (!System.Int64.TryParse(txbData.Text, out data))
                 {
