@@ -501,8 +501,8 @@ namespace MARIO_GUI
 
                 // Bytes 4 and 5 are the connection handle captured during NOTIFY. They stay zero
                 // until a connection has been made.
-                transmitPacket[4] = mg_au8ConnectHandleLow;
-                transmitPacket[5] = mg_au8ConnectHandleHigh;
+                transmitPacket[4] = mg_u8ConnectHandleLow;
+                transmitPacket[5] = mg_u8ConnectHandleHigh;
                 transmitPacket[6] = 0x22;
                 transmitPacket[7] = 0x00;
                 //spec.4.1 P65: Att_Value_Request: Data Payload (by VSD for Sensor)
@@ -929,11 +929,11 @@ namespace MARIO_GUI
                             // packets and the notify request must carry.
                             if (rcvBuffer[8] == 0x3E && rcvBuffer[10] == 0x01)
                             {
-                                mg_au8ConnectHandleLow = rcvBuffer[12];
-                                mg_au8ConnectHandleHigh = rcvBuffer[13];
+                                mg_u8ConnectHandleLow = rcvBuffer[12];
+                                mg_u8ConnectHandleHigh = rcvBuffer[13];
 
-                                mg_au8SetNotify[4] = mg_au8ConnectHandleLow;
-                                mg_au8SetNotify[5] = mg_au8ConnectHandleHigh;
+                                mg_au8SetNotify[4] = mg_u8ConnectHandleLow;
+                                mg_au8SetNotify[5] = mg_u8ConnectHandleHigh;
                                 Comm_WriteDataToPort(true, mg_au8SetNotify, (ushort)mg_au8SetNotify.Length);
                                 mg_eInitBle = eInitBle_t.SEND_DATA;
                             }
@@ -1063,7 +1063,7 @@ namespace MARIO_GUI
                             FirmwareUpdate.btnClear.Enabled = true;
 
                             bReadEnergy = true;
-                            bWaitHalfHour = false;
+                            bWaitTenMinutes = false;
                             MessageBox.Show("Energy is cleared! Please check.");
                         }
                         else
@@ -1084,7 +1084,7 @@ namespace MARIO_GUI
                             if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.UPDATA_OVER)
                             {
                                 startTime = DateTime.Now;
-                                bWaitHalfHour = true;
+                                bWaitTenMinutes = true;
                                 bReadEnergy = true;
                                 FirmwareUpdate.dgvFileLoad.Rows[mg_u16McuIndex].Cells[3].Value = "√";
                                 FirmwareUpdate.dgvFileLoad.Rows[mg_u16McuIndex].Cells[4].Value = "Success";

@@ -15,31 +15,31 @@ namespace MARIO_GUI
         {
             if (rcvBuffer[4] == BLE_STAT_FW_UPDATE_RESTART)
             {
-                mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
+                mg_ProgramStatus = eProgramStatus_t.sendUpdateRequest;
                 mg_u32PacketNumber = 0;
                 mg_bBlockOver = false;
             }
             else if (rcvBuffer[4] == BLE_STAT_FW_UPDATE_FAIL_CONFLICT)
             {
-                mg_ProgramStatus = mg_sProgramStatus.updateInterrupt;
+                mg_ProgramStatus = eProgramStatus_t.updateInterrupt;
             }
             else if (rcvBuffer[4] != 0)
             {
                 return;
             }
-            else if (mg_ProgramStatus == mg_sProgramStatus.sendUpdateRequest)
+            else if (mg_ProgramStatus == eProgramStatus_t.sendUpdateRequest)
             {
                 // A new image starts: the block-over mark of an earlier (or stopped) one goes.
-                mg_ProgramStatus = mg_sProgramStatus.sendBlockData;
+                mg_ProgramStatus = eProgramStatus_t.sendBlockData;
                 mg_bBlockOver = false;
             }
-            else if (mg_ProgramStatus == mg_sProgramStatus.sendBlockData && mg_bBlockOver)
+            else if (mg_ProgramStatus == eProgramStatus_t.sendBlockData && mg_bBlockOver)
             {
-                mg_ProgramStatus = mg_sProgramStatus.sendEndBlockData;
+                mg_ProgramStatus = eProgramStatus_t.sendEndBlockData;
             }
-            else if (mg_ProgramStatus == mg_sProgramStatus.sendEndBlockData)
+            else if (mg_ProgramStatus == eProgramStatus_t.sendEndBlockData)
             {
-                mg_ProgramStatus = mg_sProgramStatus.updateOver;
+                mg_ProgramStatus = eProgramStatus_t.updateOver;
             }
 
             mg_u16PacketTimeOutCnt = 0;

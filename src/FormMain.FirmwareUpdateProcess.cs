@@ -35,7 +35,7 @@ namespace MARIO_GUI
                 mg_bProgramIsGoing = false;
                 eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
                 eFirmwareUpdateLastStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
-                mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
+                mg_ProgramStatus = eProgramStatus_t.sendUpdateRequest;
                 mg_bProgramEnable = false;
 
                 FirmwareUpdate.btnProgram.Text = "Program";
@@ -61,12 +61,12 @@ namespace MARIO_GUI
                 // keeps the timeout logic below from resending anything meanwhile.
                 if ((FirmwareUpdate.btnCycleProgram.Text == "CycleProgress") && (bReadEnergy == true))
                 {
-                    if (bWaitHalfHour)
+                    if (bWaitTenMinutes)
                     {
                         timeStamp = (long)((DateTime.Now - startTime).TotalSeconds);
                         if (timeStamp >= (60 * 10))	// wait 10 min
                         {
-                            bWaitHalfHour = false;
+                            bWaitTenMinutes = false;
                         }
                     }
                     else
@@ -116,7 +116,7 @@ namespace MARIO_GUI
                         main_bSendSuccessFlag = true;
                         BinFirmwareUpdateProcess();
                     }
-                    else if (mg_ProgramStatus == mg_sProgramStatus.sendUpdateRequest)
+                    else if (mg_ProgramStatus == eProgramStatus_t.sendUpdateRequest)
                     {
                         StartBinProgramUpdate();
                         mg_u32PacketNumber = 0;
@@ -145,7 +145,7 @@ namespace MARIO_GUI
             mg_bProgramIsGoing = false;
             eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
             eFirmwareUpdateLastStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
-            mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
+            mg_ProgramStatus = eProgramStatus_t.sendUpdateRequest;
             mg_bProgramEnable = false;
         }
 
@@ -177,11 +177,11 @@ namespace MARIO_GUI
             {
                 if (eFirmwareUpdateStep > 0)
                 {
-                    if (mg_au8BootMcd == 0x78)
+                    if (mg_u8BootMcd == 0x78)
                     {
                         eFirmwareUpdateLastStep = eFirmwareUpdateStep_t.WRITE_ERASE_FLASH;
                     }
-                    else if (mg_au8BootMcd == 0x81)
+                    else if (mg_u8BootMcd == 0x81)
                     {
                         eFirmwareUpdateLastStep = eFirmwareUpdateStep_t.WAIT_EREASE_FLASH;
                     }
@@ -320,7 +320,7 @@ namespace MARIO_GUI
                 // skipped and the flash is erased straight away. Otherwise the boot command is
                 // sent, and a 0x84 acknowledge leads back here to confirm.
                 if (rcvBuffer[6] == 0xDB
-                    && rcvBuffer[4] == mg_au8BootMcd
+                    && rcvBuffer[4] == mg_u8BootMcd
                     && rcvBuffer[5] == 0x04)
                 {
                     eFirmwareUpdateStep = eFirmwareUpdateStep_t.WRITE_ERASE_FLASH;
@@ -333,7 +333,7 @@ namespace MARIO_GUI
             else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.WRITE_START_BOOT)
             {
                 if (rcvBuffer[6] == 0xDB
-                    && rcvBuffer[4] == mg_au8BootMcd
+                    && rcvBuffer[4] == mg_u8BootMcd
                     && rcvBuffer[5] == 0x84)
                 {
                     eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_START_BOOT;
@@ -343,7 +343,7 @@ namespace MARIO_GUI
             else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.WRITE_ERASE_FLASH)
             {
                 if (rcvBuffer[6] == 0xEF
-                    && rcvBuffer[4] == mg_au8BootMcd
+                    && rcvBuffer[4] == mg_u8BootMcd
                     && rcvBuffer[5] == 0x8A)
                 {
                     eFirmwareUpdateStep = eFirmwareUpdateStep_t.WAIT_EREASE_FLASH;
@@ -352,7 +352,7 @@ namespace MARIO_GUI
             else if (eFirmwareUpdateLastStep == eFirmwareUpdateStep_t.WAIT_EREASE_FLASH)
             {
                 if (rcvBuffer[6] == 0x00
-                    && rcvBuffer[4] == mg_au8BootMcd
+                    && rcvBuffer[4] == mg_u8BootMcd
                     && rcvBuffer[5] == 0x0A)
                 {
                     eFirmwareUpdateStep = eFirmwareUpdateStep_t.WRITE_FIRMWARE_DATA;
@@ -365,14 +365,14 @@ namespace MARIO_GUI
                 // acknowledge ends the update.
                 if (mg_u32FirmwareDataIndex < mg_au8ProgramData.Length)
                 {
-                    if (rcvBuffer[4] == mg_au8BootMcd && rcvBuffer[5] == 0x8B)
+                    if (rcvBuffer[4] == mg_u8BootMcd && rcvBuffer[5] == 0x8B)
                     {
                         eFirmwareUpdateStep = eFirmwareUpdateStep_t.WRITE_FIRMWARE_DATA;
                     }
                 }
                 else if (mg_u32FirmwareDataIndex == mg_au8ProgramData.Length)
                 {
-                    if (rcvBuffer[4] == mg_au8BootMcd && rcvBuffer[5] == 0x8B)
+                    if (rcvBuffer[4] == mg_u8BootMcd && rcvBuffer[5] == 0x8B)
                     {
                         eFirmwareUpdateStep = eFirmwareUpdateStep_t.UPDATA_OVER;
                     }
@@ -390,7 +390,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x06;
                     SendData[6] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
                     SendData[7] = (byte)(CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8);
@@ -405,7 +405,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x07;
                     SendData[6] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
                     SendData[7] = (byte)(CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8);
@@ -418,7 +418,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x08;
                     SendData[6] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
                     SendData[7] = (byte)(CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8);
@@ -431,7 +431,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x04;
                     SendData[6] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
                     SendData[7] = (byte)(CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8);
@@ -446,7 +446,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x84;
                     SendData[6] = 0xDB;
                     SendData[7] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
@@ -460,7 +460,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x8A;
                     SendData[6] = 0xEF;
                     SendData[7] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
@@ -474,7 +474,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x02;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x0A;
                     SendData[6] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
                     SendData[7] = (byte)(CRC_DeltaCRC16(SendData, SendData[3] + 4) >> 8);
@@ -492,7 +492,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = Convert.ToByte(mg_au8ProgramData[mg_u32FirmwareDataIndex] + 5 + 2);
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x8B;
                     for (int i = 0; i < SendData[3] - 2; i++)
                     {
@@ -525,7 +525,7 @@ namespace MARIO_GUI
                     SendData[1] = ECB_ENQ;
                     SendData[2] = mg_u8CommId;
                     SendData[3] = 0x03;
-                    SendData[4] = mg_au8BootMcd;
+                    SendData[4] = mg_u8BootMcd;
                     SendData[5] = 0x84;
                     SendData[6] = 0x00;
                     SendData[7] = (byte)CRC_DeltaCRC16(SendData, SendData[3] + 4);
@@ -558,11 +558,11 @@ namespace MARIO_GUI
         {
             byte[] SendData = new byte[255];
             byte bLength = 0;
-            UInt16 u16TxSize = 0;
+            UInt16 u16Crc = 0;
 
             switch (mg_ProgramStatus)
             {
-                case mg_sProgramStatus.sendUpdateRequest:   //傳送開始更新封包
+                case eProgramStatus_t.sendUpdateRequest:   //傳送開始更新封包
                     SendData[0] = mg_u8CommId;
                     SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     SendData[2] = 0x06;
@@ -586,13 +586,13 @@ namespace MARIO_GUI
                     SendData[6] = (byte)(mg_u32BlockDataLength >> 16);
                     SendData[7] = (byte)(mg_u32BlockDataLength >> 8);
                     SendData[8] = (byte)mg_u32BlockDataLength;
-                    u16TxSize = CRC_GenerateModbusCRC(SendData, 0, 9);
-                    SendData[9] = (byte)u16TxSize;
-                    SendData[10] = (byte)(u16TxSize >> 8);
+                    u16Crc = CRC_GenerateModbusCRC(SendData, 0, 9);
+                    SendData[9] = (byte)u16Crc;
+                    SendData[10] = (byte)(u16Crc >> 8);
                     bLength = 11;
                     PrepareSendData(true, SendData, bLength);
                     break;
-                case mg_sProgramStatus.sendBlockData: //傳送韌體資料封包
+                case eProgramStatus_t.sendBlockData: //傳送韌體資料封包
                     SendData[0] = mg_u8CommId;
                     SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     // Same size rule as the request: 65534 bytes uses 0xde and the listed sizes
@@ -637,16 +637,16 @@ namespace MARIO_GUI
                     }
                     SendData[5] = (byte)(bLength - 7);
                     SendData[2] = (byte)(bLength - 3);
-                    u16TxSize = CRC_GenerateModbusCRC(SendData, 0, bLength);
-                    SendData[bLength++] = (byte)u16TxSize;
-                    SendData[bLength++] = (byte)(u16TxSize >> 8);
+                    u16Crc = CRC_GenerateModbusCRC(SendData, 0, bLength);
+                    SendData[bLength++] = (byte)u16Crc;
+                    SendData[bLength++] = (byte)(u16Crc >> 8);
                     PrepareSendData(true, SendData, bLength);
                     // Incremented after sending, so the timeout handler decrements it to resend.
                     mg_u32PacketNumber++;
                     break;
                 // The end frame carries the image CRC32 high byte first, then 60 bytes of 0xFF and
                 // 0x3F, 71 bytes in all with the CRC.
-                case mg_sProgramStatus.sendEndBlockData:    //傳送結束韌體更新封包
+                case eProgramStatus_t.sendEndBlockData:    //傳送結束韌體更新封包
                     SendData[0] = mg_u8CommId;
                     SendData[1] = (byte)MODBUS_FC_BIN_UPDATE_REGS;
                     SendData[3] = 0xdf;
@@ -658,18 +658,18 @@ namespace MARIO_GUI
                     { SendData[8 + i] = 0xFF; }
                     SendData[68] = 0x3F;
                     SendData[2] = 0x42;
-                    u16TxSize = CRC_GenerateModbusCRC(SendData, 0, 69);
-                    SendData[69] = (byte)u16TxSize;
-                    SendData[70] = (byte)(u16TxSize >> 8);
+                    u16Crc = CRC_GenerateModbusCRC(SendData, 0, 69);
+                    SendData[69] = (byte)u16Crc;
+                    SendData[70] = (byte)(u16Crc >> 8);
                     bLength = 71;
                     PrepareSendData(true, SendData, bLength);
                     break;
                 // Marks the row as done and moves to the next MCU. It also starts the 10-minute
                 // wait and energy read used by cycle mode, and sets the success flag that the test
                 // cycle polls.
-                case mg_sProgramStatus.updateOver:
+                case eProgramStatus_t.updateOver:
                     startTime = DateTime.Now;
-                    bWaitHalfHour = true;
+                    bWaitTenMinutes = true;
                     bReadEnergy = true;
 
                     FirmwareUpdate.dgvFileLoad.Rows[mg_u16McuIndex].Cells[3].Value = "√";
@@ -679,9 +679,9 @@ namespace MARIO_GUI
                     mg_bProgramIsGoing = false;
                     comm_bNAKFlag = false;
                     mg_u32PacketNumber = 0;
-                    mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
+                    mg_ProgramStatus = eProgramStatus_t.sendUpdateRequest;
                     break;
-                case mg_sProgramStatus.updateInterrupt:
+                case eProgramStatus_t.updateInterrupt:
 
                     FirmwareUpdate.btnProgram.Text = "Program";
                     FirmwareUpdate.btnCycleProgram.Text = "CycleProgram";

@@ -22,7 +22,7 @@ namespace MARIO_GUI
                 // Column 1 holds the file type, which picks both the reader and the boot command.
                 // Column 5 holds the path given to the reader.
                 string fileType = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[1, mg_u16McuIndex].Value);
-                string text = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[5, mg_u16McuIndex].Value);
+                string filePath = System.Convert.ToString(this.FirmwareUpdate.dgvFileLoad[5, mg_u16McuIndex].Value);
                 // While a transfer is running, nothing is reloaded. A BIN row only sets the BIN
                 // flag again.
                 if (!this.mg_bProgramIsGoing)
@@ -31,11 +31,11 @@ namespace MARIO_GUI
                     {
                         // The file must be read before the switch below, which copies the au8*Data
                         // buffers that the reader fills.
-                        this.FirmwareUpdate.mg_ReadBinProcess(text);
+                        this.FirmwareUpdate.mg_ReadBinProcess(filePath);
                     }
                     else
                     {
-                        this.FirmwareUpdate.mg_ReadHexProcess(fileType, text);
+                        this.FirmwareUpdate.mg_ReadHexProcess(fileType, filePath);
                     }
                     this.mg_bProgramEnable = true;
                     // Moves the grid highlight from the previous row to this one. Row 0 has no
@@ -50,7 +50,7 @@ namespace MARIO_GUI
                     // Every type starts at READ_SIGNATURE_PART1 except ATS, which overrides this
                     // in its case below.
                     this.eFirmwareUpdateStep = eFirmwareUpdateStep_t.READ_SIGNATURE_PART1;
-                    this.mg_ProgramStatus = mg_sProgramStatus.sendUpdateRequest;
+                    this.mg_ProgramStatus = eProgramStatus_t.sendUpdateRequest;
                     this.FirmwareUpdate.btnProgram.Enabled = false;
                     this.FirmwareUpdate.btnCycleProgram.Enabled = false;
                     this.FirmwareUpdate.bClosed = false;
@@ -66,39 +66,39 @@ namespace MARIO_GUI
                     switch (fileType)
                     {
                         case "SYS":
-                            this.mg_au8BootMcd = 120;
+                            this.mg_u8BootMcd = 120;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8SysData.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8SysData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "DC":
-                            this.mg_au8BootMcd = 121;
+                            this.mg_u8BootMcd = 121;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8DcData.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8DcData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "ENS":
-                            this.mg_au8BootMcd = 123;
+                            this.mg_u8BootMcd = 123;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8EnsData.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8EnsData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "AFCI":
-                            this.mg_au8BootMcd = 124;
+                            this.mg_u8BootMcd = 124;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AfciData.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8AfciData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "IMAGE":
-                            this.mg_au8BootMcd = 129;
+                            this.mg_u8BootMcd = 129;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AcData.Length];
                             // The IMAGE type copies from au8AcData, while AC copies from
                             // au8Ac1Data.
                             System.Array.Copy(this.FirmwareUpdate.au8AcData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "AC":
-                            this.mg_au8BootMcd = 122;
+                            this.mg_u8BootMcd = 122;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8Ac1Data.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8Ac1Data, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             break;
                         case "ATS":
-                            this.mg_au8BootMcd = 125;
+                            this.mg_u8BootMcd = 125;
                             this.mg_au8ProgramData = new byte[this.FirmwareUpdate.au8AtsData.Length];
                             System.Array.Copy(this.FirmwareUpdate.au8AtsData, this.mg_au8ProgramData, this.mg_au8ProgramData.Length);
                             // Both the current and last steps are set to READ_START_BOOT, so ATS
@@ -162,7 +162,7 @@ namespace MARIO_GUI
             SendData[1] = ECB_ENQ;
             SendData[2] = this.mg_u8CommId;
             SendData[3] = 2;
-            SendData[4] = this.mg_au8BootMcd;
+            SendData[4] = this.mg_u8BootMcd;
             SendData[5] = 6;
             // The CRC covers indices 0 to 5, which is payload length plus 4 = 6 bytes. It is
             // computed twice, once for each byte.
@@ -279,15 +279,15 @@ namespace MARIO_GUI
             this.Comm_WriteDataToPort(true, this.mg_au8TerminGAP, (ushort)this.mg_au8TerminGAP.Length);
             // The third field must hold at least 12 hex characters. Each substring throws
             // otherwise, and so does each conversion if a pair is not hex.
-            string str = this.cmbBLEDevice.Text.Split(':')[2];
+            string sAddress = this.cmbBLEDevice.Text.Split(':')[2];
             // The address is written in reversed byte order. For example, "A1B2C3D4E5F6" fills
             // indices 9 to 14 with F6 E5 D4 C3 B2 A1.
-            this.mg_au8Connect[9] = System.Convert.ToByte(str.Substring(10, 2), 16);
-            this.mg_au8Connect[10] = System.Convert.ToByte(str.Substring(8, 2), 16);
-            this.mg_au8Connect[11] = System.Convert.ToByte(str.Substring(6, 2), 16);
-            this.mg_au8Connect[12] = System.Convert.ToByte(str.Substring(4, 2), 16);
-            this.mg_au8Connect[13] = System.Convert.ToByte(str.Substring(2, 2), 16);
-            this.mg_au8Connect[14] = System.Convert.ToByte(str.Substring(0, 2), 16);
+            this.mg_au8Connect[9] = System.Convert.ToByte(sAddress.Substring(10, 2), 16);
+            this.mg_au8Connect[10] = System.Convert.ToByte(sAddress.Substring(8, 2), 16);
+            this.mg_au8Connect[11] = System.Convert.ToByte(sAddress.Substring(6, 2), 16);
+            this.mg_au8Connect[12] = System.Convert.ToByte(sAddress.Substring(4, 2), 16);
+            this.mg_au8Connect[13] = System.Convert.ToByte(sAddress.Substring(2, 2), 16);
+            this.mg_au8Connect[14] = System.Convert.ToByte(sAddress.Substring(0, 2), 16);
             this.Comm_WriteDataToPort(true, this.mg_au8Connect, (ushort)this.mg_au8Connect.Length);
             // After the connect frame, the Bluetooth setup moves on to the NOTIFY step.
             this.mg_eInitBle = eInitBle_t.NOTIFY;
@@ -672,14 +672,14 @@ namespace MARIO_GUI
                 return;
             foreach (string device in this.cmbBLEDevice.Items)
             {
-                string[] strArray = device.Split(':');
+                string[] asFields = device.Split(':');
                 // A device matches when the first two characters of its name equal barcode
                 // characters 36 and 37, and characters 1 to 4 of its second field equal barcode
                 // characters 30 to 33.
-                string str1 = strArray[0].Replace("\t", "").Replace(" ", "").Substring(0, 2).ToUpper();
+                string sNamePrefix = asFields[0].Replace("\t", "").Replace(" ", "").Substring(0, 2).ToUpper();
                 // This throws if a device entry has no colon or is shorter than expected.
-                string str2 = strArray[1].Substring(1, 4).ToUpper();
-                if (str1 == this.txtBoxScanBarcode.Text.Substring(36, 2) && str2 == this.txtBoxScanBarcode.Text.Substring(30, 4))
+                string sSerialPart = asFields[1].Substring(1, 4).ToUpper();
+                if (sNamePrefix == this.txtBoxScanBarcode.Text.Substring(36, 2) && sSerialPart == this.txtBoxScanBarcode.Text.Substring(30, 4))
                 {
                     this.cmbBLEDevice.Text = device;
                     break;

@@ -90,7 +90,7 @@ namespace MARIO_GUI
             mg_sVersion = v1[v1.Length - 1];
 
             string path = @"\\fileserver.example\share\upmonitor\MARIO_GUI";
-            string newFinename = "";
+            string newFilename = "";
             DirectoryInfo TheFolder = new DirectoryInfo(path);
 
             if (TheFolder.Exists)
@@ -99,14 +99,14 @@ namespace MARIO_GUI
                 {
                     if (NextFile.Extension.Equals(".exe"))
                     {
-                        newFinename += NextFile.FullName;
+                        newFilename += NextFile.FullName;
                         break;
                     }
                 }
 
-                if (newFinename != "")
+                if (newFilename != "")
                 {
-                    var newPath = newFinename.Split('\\');
+                    var newPath = newFilename.Split('\\');
                     string[] v2 = newPath[newPath.Length - 1].Split('_');
                     version = v2[v2.Length - 1];
                     desFilename = Path.Combine(Environment.CurrentDirectory, newPath[newPath.Length - 1]);
@@ -126,7 +126,7 @@ namespace MARIO_GUI
                     {
                         if (!File.Exists(desFilename))
                         {
-                            File.Copy(newFinename, desFilename);
+                            File.Copy(newFilename, desFilename);
                         }
                         Process p = new Process();
                         p.StartInfo.FileName = desFilename;

@@ -31,9 +31,9 @@ namespace MARIO_GUI
             txbFirstResult.Text = "";
             txbSecResult.Text = "";
             txbThirdResult.Text = "";
-            mg_u16FirstReceviedCnt = 0;
-            mg_u16SecReceviedCnt = 0;
-            mg_u16ThirdReceviedCnt = 0;
+            mg_u16FirstReceivedCnt = 0;
+            mg_u16SecReceivedCnt = 0;
+            mg_u16ThirdReceivedCnt = 0;
         }
 
         /// <summary>

@@ -46,12 +46,12 @@ namespace MARIO_GUI
             /// table entry lists cmd, subcmd, format, write value, scale, received value,
             /// threshold, LED, LED enable and index.
             /// </summary>
-            public MG_S_COMMANDS_t(byte u8Cmd, byte u8SubCmd, e_FORMAT_t eFormat, int i32WriteVlaue, int i32ScaleFactor, int i32ReceivedValue, int i32ThresholdValue, string sLed, e_bool_t LedEn, e_COMMAND_INDEX_t eIndex)
+            public MG_S_COMMANDS_t(byte u8Cmd, byte u8SubCmd, e_FORMAT_t eFormat, int i32WriteValue, int i32ScaleFactor, int i32ReceivedValue, int i32ThresholdValue, string sLed, e_bool_t LedEn, e_COMMAND_INDEX_t eIndex)
             {
                 this.u8Cmd = u8Cmd;
                 this.u8SubCmd = u8SubCmd;
                 this.eFormat = eFormat;
-                this.i32WriteValue = i32WriteVlaue;
+                this.i32WriteValue = i32WriteValue;
                 this.i32ScaleFactor = i32ScaleFactor;
                 this.i32ReceivedValue = i32ReceivedValue;
                 this.i32ThresholdValue = i32ThresholdValue;
@@ -281,7 +281,7 @@ namespace MARIO_GUI
             TRUE
         }
 
-        private enum mg_sProgramStatus
+        private enum eProgramStatus_t
         {
             sendUpdateRequest,
             waitToSendBlock,

@@ -142,8 +142,8 @@ namespace MARIO_GUI
         /// Low and high bytes of the Bluetooth connection handle, kept apart because frames carry
         /// the handle byte by byte.
         /// </summary>
-        private byte mg_au8ConnectHandleLow;
-        private byte mg_au8ConnectHandleHigh;
+        private byte mg_u8ConnectHandleLow;
+        private byte mg_u8ConnectHandleHigh;
 
         // for init BLE
         private eInitBle_t mg_eInitBle = eInitBle_t.MG_INIT_BLE_IDLE;
@@ -179,7 +179,7 @@ namespace MARIO_GUI
         private uint mg_u32FirmwareDataLastIndex = 0;
         ushort mg_u16PacketTimeOutCnt = 0;
         eFirmwareUpdateStep_t eFirmwareUpdateLastStep = 0;
-        byte mg_au8BootMcd = 0;
+        byte mg_u8BootMcd = 0;
         byte mg_au8BufIndex = 0;
         bool mg_bProgram = false;
         ushort mg_u16McuIndex = 0;
@@ -197,7 +197,7 @@ namespace MARIO_GUI
         long u64TestCnt = 0;
         ushort mg_u16TestTimeOutCnt = 0;
 
-        private mg_sProgramStatus mg_ProgramStatus;
+        private eProgramStatus_t mg_ProgramStatus;
 
         /// <summary>
         /// Length of the current firmware block and the number of packets in it. mg_bBlockOver
@@ -212,9 +212,10 @@ namespace MARIO_GUI
         bool mg_bBinProgram = false;
         bool mg_bBlockOver = false;
         /// <summary>
-        /// Half-hour wait, matching CMD_TIMEOUT_SECONDS = 1800 s (30 × 60).
+        /// Set after an update succeeds; in cycle mode the energy is read once 10 minutes have
+        /// passed since startTime.
         /// </summary>
-        bool bWaitHalfHour = false;
+        bool bWaitTenMinutes = false;
         /// <summary>
         /// Reply timeout in seconds. At TIMER_PERIOD_SMALL (20 ms) this is 5000 / 20 = 250 ticks;
         /// at TIMER_PERIOD_LARGE (500 ms) it is only 10 ticks.
@@ -274,9 +275,9 @@ namespace MARIO_GUI
         /// Reply counters for the three debug tool commands, shown to the user so each line's
         /// progress can be seen on its own.
         /// </summary>
-        ushort mg_u16FirstReceviedCnt;
-        ushort mg_u16SecReceviedCnt;
-        ushort mg_u16ThirdReceviedCnt;
+        ushort mg_u16FirstReceivedCnt;
+        ushort mg_u16SecReceivedCnt;
+        ushort mg_u16ThirdReceivedCnt;
         ushort mg_u16TimerStart;
         byte[] mg_au8ModbusToolPageConfCmdList;
         byte[] mg_au8ModbusToolPageUpdateCmdList;

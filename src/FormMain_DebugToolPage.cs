@@ -89,9 +89,9 @@ namespace MARIO_GUI
             // Slot index cycles 1, 2, 3; it must start at 1 because the send and receive switches
             // only handle those values.
             mg_u16MultiCmdIndex = 1;
-            mg_u16FirstReceviedCnt = 0;
-            mg_u16SecReceviedCnt = 0;
-            mg_u16ThirdReceviedCnt = 0;
+            mg_u16FirstReceivedCnt = 0;
+            mg_u16SecReceivedCnt = 0;
+            mg_u16ThirdReceivedCnt = 0;
 
             // The button text doubles as the mode state: "START" means normal polling, anything
             // else means the debug tool is running.
@@ -274,13 +274,13 @@ namespace MARIO_GUI
                     case (1):
                             if (chbFirstEn.Checked == true)
                             {
-                                MutiCmdResult(txbFirstResult, chbFirstSigned, cmbFirstType, mg_u16FirstReceviedCnt);
-                                mg_u16FirstReceviedCnt++;
+                                MultiCmdResult(txbFirstResult, chbFirstSigned, cmbFirstType, mg_u16FirstReceivedCnt);
+                                mg_u16FirstReceivedCnt++;
                                 // Receive counters wrap after 999 so the displayed count stays at
                                 // three digits.
-                                if(mg_u16FirstReceviedCnt > 999)
+                                if(mg_u16FirstReceivedCnt > 999)
                                 {
-                                    mg_u16FirstReceviedCnt = 0;
+                                    mg_u16FirstReceivedCnt = 0;
                                 }
                             }
                             mg_u16MultiCmdIndex = 2;
@@ -288,11 +288,11 @@ namespace MARIO_GUI
                     case (2):
                             if (chbSecEn.Checked == true)
                             {
-                                MutiCmdResult(txbSecResult, chbSecSigned, cmbSecType, mg_u16SecReceviedCnt);
-                                mg_u16SecReceviedCnt++;
-                                if (mg_u16SecReceviedCnt > 999)
+                                MultiCmdResult(txbSecResult, chbSecSigned, cmbSecType, mg_u16SecReceivedCnt);
+                                mg_u16SecReceivedCnt++;
+                                if (mg_u16SecReceivedCnt > 999)
                                 {
-                                    mg_u16SecReceviedCnt = 0;
+                                    mg_u16SecReceivedCnt = 0;
                                 }
                             }
                             mg_u16MultiCmdIndex = 3;
@@ -300,11 +300,11 @@ namespace MARIO_GUI
                     case (3):
                             if (chbThirdEn.Checked == true)
                             {
-                                MutiCmdResult(txbThirdResult, chbThirdSigned, cmbThirdType, mg_u16ThirdReceviedCnt);
-                                mg_u16ThirdReceviedCnt++;
-                                if (mg_u16ThirdReceviedCnt > 999)
+                                MultiCmdResult(txbThirdResult, chbThirdSigned, cmbThirdType, mg_u16ThirdReceivedCnt);
+                                mg_u16ThirdReceivedCnt++;
+                                if (mg_u16ThirdReceivedCnt > 999)
                                 {
-                                    mg_u16ThirdReceviedCnt = 0;
+                                    mg_u16ThirdReceivedCnt = 0;
                                 }
                             }
                             mg_u16MultiCmdIndex = 1;

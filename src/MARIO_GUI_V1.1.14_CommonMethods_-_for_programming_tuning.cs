@@ -12,7 +12,7 @@ namespace MARIO_GUI
     {
         //////////////////
         // MG method(s) //
-        private void MutiCmdResult(TextBox txb, CheckBox chb, ComboBox cmbFormat, ushort u32ReceivedCount)
+        private void MultiCmdResult(TextBox txb, CheckBox chb, ComboBox cmbFormat, ushort u16ReceivedCount)
         {
             int data;
             byte rcvDataLen = 0;
@@ -25,7 +25,7 @@ namespace MARIO_GUI
             if (comm_bNAKFlag)
             {
                 comm_bNAKFlag = false;
-                txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: No Acknowledge\r\n" + txb.Text;
+                txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: No Acknowledge\r\n" + txb.Text;
                 return;
             }
             if (cmbFormat.Text == "COMB" || cmbFormat.Text == "UByte" || cmbFormat.Text == "IByte" || cmbFormat.Text == "UInt" || cmbFormat.Text == "Int" || cmbFormat.Text == "3Bytes" || cmbFormat.Text == "Long")
@@ -34,12 +34,12 @@ namespace MARIO_GUI
                 // numeric formats refuse to merge them into one number.
                 if (rcvBuffer[4] == 0x79 && rcvBuffer[5] == 0x0C)
                 {
-                    txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: Can't be combined, data length is wrong!\r\n" + txb.Text;
+                    txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: Can't be combined, data length is wrong!\r\n" + txb.Text;
                     return;
                 }
                 else if (rcvBuffer[4] == 0x7B && rcvBuffer[5] == 0x0C)
                 {
-                    txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: Can't be combined, data length is wrong!\r\n" + txb.Text;
+                    txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: Can't be combined, data length is wrong!\r\n" + txb.Text;
                     return;
                 }
                 else
@@ -56,7 +56,7 @@ namespace MARIO_GUI
                         {
                             data = 0 - (256 - data);
                         }
-                        txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
+                        txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
                     }
                     else if (rcvDataLen == 2)
                     {
@@ -68,7 +68,7 @@ namespace MARIO_GUI
                         {
                             data = 0 - (65536 - data);
                         }
-                        txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
+                        txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
                     }
                     else if (rcvDataLen == 3)
                     {
@@ -76,7 +76,7 @@ namespace MARIO_GUI
                         data = rcvBuffer[6] * 0x10000 + rcvBuffer[7] * 0x100 + rcvBuffer[8];
                         // Three-byte values are never sign-converted, even when the checkbox is
                         // ticked.
-                        txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
+                        txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
                     }
                     else if (rcvDataLen == 4)
                     {
@@ -90,13 +90,13 @@ namespace MARIO_GUI
                             data = (255 - rcvBuffer[6]) * 0x1000000 + (255 - rcvBuffer[7]) * 0x10000 + (255 - rcvBuffer[8]) * 0x100 + (256 - rcvBuffer[9]);
                             data = 0 - data;
                         }
-                        txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
+                        txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + System.Convert.ToString(data) + "\r\n" + txb.Text;
                     }
                     else
                     {
                         // Lengths other than 1 to 4, including zero, fall back to a hex dump of
                         // the data bytes starting at index 6.
-                        txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                        txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
                                             + "\r\n" + txb.Text;
                     }
                     return;
@@ -108,19 +108,19 @@ namespace MARIO_GUI
                 {
                     // The prefix marks which of the two special header pairs the reply came from.
                     // The hex dump itself is the same as in the general case.
-                    txb.Text = "PWR [" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = "PWR [" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
                 else if (rcvBuffer[4] == 0x7B && rcvBuffer[5] == 0x0C)
                 {
-                    txb.Text = @"SAF [" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = @"SAF [" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
                 else
                 {
-                    txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
@@ -129,7 +129,7 @@ namespace MARIO_GUI
             {
                 // The data bytes are shown as ASCII text. No header pair check is made for this
                 // format.
-                txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToAscii(rcvBuffer, rcvBuffer[3] - 2, 6)
+                txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToAscii(rcvBuffer, rcvBuffer[3] - 2, 6)
                     + "\r\n" + txb.Text;
                 return;
             }
@@ -137,19 +137,19 @@ namespace MARIO_GUI
             {
                 if (rcvBuffer[4] == 0x79 && rcvBuffer[5] == 0x0C)
                 {
-                    txb.Text = "PWR [" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = "PWR [" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
                 else if (rcvBuffer[4] == 0x7B && rcvBuffer[5] == 0x0C)
                 {
-                    txb.Text = @"SAF [" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = @"SAF [" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
                 else
                 {
-                    txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                    txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToDecString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
                     return;
                 }
@@ -157,7 +157,7 @@ namespace MARIO_GUI
             else
             {
                 // An unknown format name falls back to the hex dump.
-                txb.Text = "[" + displayDEC(u32ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
+                txb.Text = "[" + displayDEC(u16ReceivedCount) + "]: " + ByteArrayToHexString(rcvBuffer, rcvBuffer[3] - 2, 6)
                         + "\r\n" + txb.Text;
             }
             return;
@@ -852,7 +852,7 @@ namespace MARIO_GUI
         /// </summary>
         private string mg_sHwVersDecode(byte u8Index)
         {
-            string u8Str = "";
+            string sText = "";
             int data;
             byte[] hwData = new byte[4];
             if (u8Index == (byte)e_COMMAND_INDEX_t.INV_VERS_HW_INDEX)
@@ -862,14 +862,14 @@ namespace MARIO_GUI
                 // Int32.MaxValue is treated as "no valid reply" and shown as STRING_NAK.
                 if (data != Int32.MaxValue)
                 {
-                    u8Str = hwData[0].ToString() + ".0";
+                    sText = hwData[0].ToString() + ".0";
                 }
                 else
                 {
-                    u8Str = STRING_NAK;
+                    sText = STRING_NAK;
                 }
             }
-            return u8Str;
+            return sText;
         }
 
         /// <summary>
@@ -878,20 +878,20 @@ namespace MARIO_GUI
         /// </summary>
         private string mg_sFwVersDecode(int VersData)
         {
-            string u8Str = null;
+            string sText = null;
             byte[] svn_data = new byte[3];
             svn_data[0] = (byte)(VersData);
             svn_data[1] = (byte)(VersData >> 8);
             svn_data[2] = (byte)(VersData >> 16);
             if (VersData != Int32.MaxValue)
             {
-                u8Str = svn_data[2].ToString() + "." + svn_data[1].ToString() + "." + svn_data[0].ToString();
+                sText = svn_data[2].ToString() + "." + svn_data[1].ToString() + "." + svn_data[0].ToString();
             }
             else
             {
-                u8Str = STRING_NAK;
+                sText = STRING_NAK;
             }
-            return u8Str;
+            return sText;
         }
 
         /// <summary>
@@ -900,7 +900,7 @@ namespace MARIO_GUI
         /// </summary>
         private string mg_sRtcInfoDisplay(byte u8Index)
         {
-            string u8Str = "";
+            string sText = "";
             int data;
             byte[] rtcData = new byte[4];
             switch (u8Index)
@@ -916,11 +916,11 @@ namespace MARIO_GUI
                         {
                             // The year is built as the prefix "20" followed by the byte, with no
                             // padding. For example, a byte of 24 gives 2024.
-                            u8Str = "( " + rtcData[3].ToString() + " ) " + rtcData[2].ToString() + "/" + rtcData[1].ToString() + "/20" + rtcData[0].ToString();
+                            sText = "( " + rtcData[3].ToString() + " ) " + rtcData[2].ToString() + "/" + rtcData[1].ToString() + "/20" + rtcData[0].ToString();
                         }
                         else
                         {
-                            u8Str = STRING_NAK;
+                            sText = STRING_NAK;
                         }
                         break;
                     }
@@ -932,16 +932,16 @@ namespace MARIO_GUI
                         rtcData[2] = (byte)(data >> 16);
                         if (data != Int32.MaxValue)
                         {
-                            u8Str = rtcData[2].ToString() + ":" + rtcData[1].ToString() + ":" + rtcData[0].ToString();
+                            sText = rtcData[2].ToString() + ":" + rtcData[1].ToString() + ":" + rtcData[0].ToString();
                         }
                         else
                         {
-                            u8Str = STRING_NAK;
+                            sText = STRING_NAK;
                         }
                         break;
                     }
             }
-            return u8Str;
+            return sText;
         }
 
     } // end of FormMain
