@@ -364,9 +364,7 @@ namespace MARIO_GUI
 
         private void mg_vModbusToolPageReadProcess()
         {
-            byte[] sendDataTmp = new byte[255];
             byte[] sendData = new byte[255];
-            ushort sendDataLen = 0;
             ushort modbusStartAddress = 40044;
             ushort modbusSize = 8;
 
@@ -414,11 +412,7 @@ namespace MARIO_GUI
 
                 // real send data length
                 Array.Resize(ref sendData, i);
-                // Only the first i bytes are meaningful after the resize, and sendDataLen tells
-                // PrepareSendData how many of them to send.
-                sendData.CopyTo(sendDataTmp, 0);
-                sendDataLen = i;
-                PrepareSendData(true, sendDataTmp, sendDataLen);
+                PrepareSendData(true, sendData, i);
             }
             else
             {
